@@ -47,6 +47,7 @@ public class CollectibleWeapon : MonoBehaviour
 		poolItem = GetComponent<ObjectPoolItem>();
 		poolItem.OnAddedToPool += OnAddedToPool;
 		poolItem.OnAllocatedFromPool += OnAllocatedFromPool;
+		poolItem.OnNetworkSerialize += OnSerializePool;
 	}
 	
 	void OnAddedToPool()

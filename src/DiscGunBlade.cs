@@ -91,7 +91,7 @@ public class DiscGunBlade : MonoBehaviour
             if (pc)
             {
                 // Negative force, so the push runs against the contact normal.
-                pc.TakeHit(data.contacts[0].point, data.contacts[0].normal, damage, -hitForce, GameNode.LocalInstance.networkView.viewID, (int)WeaponType.DiscGun);
+                pc.TakeHit(data.contacts[0].point, data.contacts[0].normal, damage, -hitForce, GameNode.LocalInstance.networkView.viewID, (int)WeaponType.DiscThrower);
             }
         }
 
@@ -126,7 +126,7 @@ public class DiscGunBlade : MonoBehaviour
             PlayerController pc = data.collider.GetComponent<PlayerController>();
             if (pc)
             {
-                pc.TakeHit(data.contacts[0].point, data.contacts[0].normal, damage, -hitForce, GameNode.LocalInstance.networkView.viewID, (int)WeaponType.DiscGun);
+                pc.TakeHit(data.contacts[0].point, data.contacts[0].normal, damage, -hitForce, GameNode.LocalInstance.networkView.viewID, (int)WeaponType.DiscThrower);
             }
         }
 

@@ -29,7 +29,7 @@ public class EbolaGun : MonoBehaviour
     public void Fire()
     {
         // Indexed by weapon type, so pool order has to match the WeaponType values.
-        ObjectPoolItem tmp = WeaponManager.Instance.projectilePools[(int)WeaponType.EbolaGUN].Allocate();
+        ObjectPoolItem tmp = WeaponManager.Instance.projectilePools[(int)WeaponType.eBola].Allocate();
         if (null != tmp)
         {
             tmp.transform.position = spawnPoint.position;

@@ -59,7 +59,7 @@ public class FlameBullet : MonoBehaviour
 				
 				if(newFireBall.GetComponent<Fireball>())
 				{
-					newFireBall.GetComponent<Fireball>().SetTypeAndOwner((int)WeaponType.Flamethrower, GameNode.LocalInstance.networkView.viewID);
+					newFireBall.GetComponent<Fireball>().SetTypeAndOwner((int)WeaponType.FlameThrower, GameNode.LocalInstance.networkView.viewID);
 				}
 			}
 			// The cooldown is set even when the pool returned no item.

@@ -113,7 +113,7 @@ public class HomingMissile : MonoBehaviour
 			}
 			else
 			{
-				ExplosionHelper.TestExplosion(transform, damage, damageRadius, blastForce, (int)WeaponType.HomingMissile);
+				ExplosionHelper.TestExplosion(transform, damage, damageRadius, blastForce, (int)WeaponType.Rocketlauncher);
 			}
 			
 			poolItem.pool.SendMessageToPoolItem(poolItem.index, "Explode");

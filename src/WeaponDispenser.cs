@@ -41,7 +41,7 @@ public class WeaponDispenser : MonoBehaviour {
 
 		if (Network.peerType == NetworkPeerType.Server)
 		{
-			if (GameNode.LocalInstance.gameState == GameNode.GameState.playing && weaponSpawnPoints != null)
+			if (GameNode.LocalInstance.gameState == GameNode.GAMESTATE_GAME && weaponSpawnPoints != null)
 			{
 				// Cached spawn points are dropped once play starts and are looked up again below.
 				weaponSpawnPoints = null; 
@@ -49,7 +49,7 @@ public class WeaponDispenser : MonoBehaviour {
 
 			}
 
-			if (GameNode.LocalInstance.gameState == GameNode.GameState.playing)
+			if (GameNode.LocalInstance.gameState == GameNode.GAMESTATE_GAME)
 			{
 				if (weaponSpawnPoints == null || weaponSpawnPoints.Length == 0)
 				{

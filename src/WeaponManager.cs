@@ -48,6 +48,7 @@ public class WeaponManager : MonoBehaviour {
     public void CreateBulletPools()
     {
         collectibleWeaponPools = new ObjectPool[weaponPoolPrefabs.Length];
+        projectilePools = new ObjectPool[projectilePoolPrefabs.Length];
         // Projectile and pickup pools share the index i, which matches the WeaponType value. Empty
         // prefab slots leave that pool null, so allocating from them would fail.
         for (int i = 0; i < projectilePools.Length; i++)
