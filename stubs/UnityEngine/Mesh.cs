@@ -1,0 +1,113 @@
+// Stand-in for the Unity engine: Mesh and Bounds. A mesh holds its data; nothing is drawn.
+namespace UnityEngine
+{
+	public struct Bounds
+	{
+		public Vector3 center, size;
+
+		public Bounds(Vector3 center, Vector3 size) { this.center = center; this.size = size; }
+
+		public Vector3 extents { get { return size * 0.5f; } }
+		public Vector3 min { get { return center - extents; } }
+		public Vector3 max { get { return center + extents; } }
+
+		public override string ToString() { return "Center: " + center + ", Extents: " + extents; }
+	}
+
+	public class Mesh : Object
+	{
+		// Read directly by the physics stand-in (no copies).
+		internal Vector3[] verts = new Vector3[0];
+		internal int[][] subs = { new int[0] };
+		Vector3[] norms = new Vector3[0];
+		Vector2[] uvs = new Vector2[0];
+		Color[] cols = new Color[0];
+
+		public Bounds bounds { get; set; }
+
+		public Vector3[] vertices { get { return (Vector3[])verts.Clone(); } set { verts = (Vector3[])value.Clone(); } }
+		public Vector3[] normals { get { return (Vector3[])norms.Clone(); } set { norms = (Vector3[])value.Clone(); } }
+		public Vector2[] uv { get { return (Vector2[])uvs.Clone(); } set { uvs = (Vector2[])value.Clone(); } }
+		public Color[] colors { get { return (Color[])cols.Clone(); } set { cols = (Color[])value.Clone(); } }
+
+		// All submeshes one after the other; setting makes a single submesh.
+		public int[] triangles
+		{
+			get
+			{
+				var all = new System.Collections.Generic.List<int>();
+				foreach (int[] s in subs)
+					all.AddRange(s);
+				return all.ToArray();
+			}
+			set { subs = new int[][] { (int[])value.Clone() }; }
+		}
+
+		public int subMeshCount
+		{
+			get { return subs.Length; }
+			set
+			{
+				int[][] n = new int[value][];
+				for (int i = 0; i < value; i++)
+					n[i] = i < subs.Length ? subs[i] : new int[0];
+				subs = n;
+			}
+		}
+
+		public void SetTriangles(int[] triangles, int submesh) { subs[submesh] = (int[])triangles.Clone(); }
+		public int[] GetTriangles(int submesh) { return (int[])subs[submesh].Clone(); }
+
+		public void Clear()
+		{
+			verts = new Vector3[0];
+			norms = new Vector3[0];
+			uvs = new Vector2[0];
+			cols = new Color[0];
+			subs = new int[][] { new int[0] };
+			bounds = new Bounds();
+		}
+
+		public void RecalculateBounds()
+		{
+			if (verts.Length == 0)
+			{
+				bounds = new Bounds();
+				return;
+			}
+			Vector3 lo = verts[0], hi = verts[0];
+			foreach (Vector3 v in verts)
+			{
+				lo = new Vector3(Mathf.Min(lo.x, v.x), Mathf.Min(lo.y, v.y), Mathf.Min(lo.z, v.z));
+				hi = new Vector3(Mathf.Max(hi.x, v.x), Mathf.Max(hi.y, v.y), Mathf.Max(hi.z, v.z));
+			}
+			bounds = new Bounds((lo + hi) * 0.5f, hi - lo);
+		}
+
+		// Each vertex gets the normalised sum of the normals of the faces that use it (clockwise front faces).
+		public void RecalculateNormals()
+		{
+			norms = new Vector3[verts.Length];
+			foreach (int[] s in subs)
+				for (int i = 0; i + 2 < s.Length; i += 3)
+				{
+					Vector3 n = Vector3.Cross(verts[s[i + 1]] - verts[s[i]], verts[s[i + 2]] - verts[s[i]]);
+					norms[s[i]] += n;
+					norms[s[i + 1]] += n;
+					norms[s[i + 2]] += n;
+				}
+			for (int i = 0; i < norms.Length; i++)
+				norms[i] = norms[i].normalized;
+		}
+
+		internal Mesh Copy()
+		{
+			Mesh m = new Mesh();
+			m.name = name + " Instance";
+			m.verts = verts; m.norms = norms; m.uvs = uvs; m.cols = cols;
+			m.subs = (int[][])subs.Clone();
+			m.bounds = bounds;
+			return m;
+		}
+	}
+}
