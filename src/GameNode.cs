@@ -540,7 +540,7 @@ public class GameNode : MonoBehaviour {
 			// Disconnect objects..
 			if(!isServer) { // Client
 				if(Server) {
-					Server.ClientDisconnected(Network.player, playerName);
+					Server.networkView.RPC("ClientDisconnected", RPCMode.Server, Network.player, playerName);
 				}
 			} else {	// Server
 				foreach(GameNode node in GetAllNodes()) {
@@ -581,6 +581,7 @@ public class GameNode : MonoBehaviour {
 		}
 	}
 	
+	[RPC]
 	void ClientDisconnected(NetworkPlayer sender, string name) {
 		if(isServer && networkView.isMine) {
 			networkView.RPC("ClientDisconnectedRPC", RPCMode.All, sender, name);

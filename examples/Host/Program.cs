@@ -48,6 +48,7 @@ public static class Program {
 	static void Quit() {
 		FrameLoop.Quit();
 		FrameLoop.Step();
+		Network.Disconnect();
 		Console.Out.Flush();
 	}
 

@@ -10,7 +10,12 @@ namespace UnityEngine {
 		[NonSerialized] internal int id = ++count;
 		[NonSerialized] internal Rigidbody body;
 		[NonSerialized] internal Shape[] shapes;
+		[NonSerialized] internal Vector3 bc;
+		[NonSerialized] internal float br;
 
+		// World shapes, made when first needed after Refresh; bc, br: a bounding sphere.
+		internal Shape[] World() { return shapes ?? (shapes = Shapes()); }
+		internal virtual void Refresh() { shapes = null; bc = transform.position; br = 0; }
 		internal virtual Shape[] Shapes() { return new Shape[0]; }
 		internal static float Max(Vector3 s) { return Math.Max(Math.Abs(s.x), Math.Max(Math.Abs(s.y), Math.Abs(s.z))); }
 	}
@@ -19,20 +24,19 @@ namespace UnityEngine {
 		public Vector3 center;
 		public float radius = 0.5f;
 
-		internal override Shape[] Shapes() {
-			Vector3 c = transform.TransformPoint(center);
-			return new[] { Shape.Round(c, c, radius * Max(transform.lossyScale)) };
-		}
+		internal override void Refresh() { shapes = null; bc = transform.TransformPoint(center); br = radius * Max(transform.lossyScale); }
+		internal override Shape[] Shapes() { return new[] { Shape.Round(bc, bc, br) }; }
 	}
 
 	public class BoxCollider : Collider {
 		public Vector3 center;
 		public Vector3 size = Vector3.one;
 
+		internal override void Refresh() { shapes = null; bc = transform.TransformPoint(center); br = size.magnitude * 0.5f * Max(transform.lossyScale); }
 		internal override Shape[] Shapes() {
 			Quaternion q = transform.rotation;
 			Vector3 h = Vector3.Scale(size, transform.lossyScale) * 0.5f;
-			return new[] { Shape.Box(transform.TransformPoint(center), new[] { q * Vector3.right, q * Vector3.up, q * Vector3.forward },
+			return new[] { Shape.Box(bc, new[] { q * Vector3.right, q * Vector3.up, q * Vector3.forward },
 				new[] { Math.Abs(h.x), Math.Abs(h.y), Math.Abs(h.z) }) };
 		}
 	}
@@ -43,25 +47,29 @@ namespace UnityEngine {
 		public float height = 2;
 		public int direction = 1;
 
+		internal override void Refresh() { shapes = null; bc = transform.TransformPoint(center); br = Math.Max(radius, height * 0.5f) * Max(transform.lossyScale); }
 		internal override Shape[] Shapes() {
 			Vector3 s = transform.lossyScale;
 			float[] k = { Math.Abs(s.x), Math.Abs(s.y), Math.Abs(s.z) };
 			Vector3 axis = transform.rotation * (direction == 0 ? Vector3.right : direction == 1 ? Vector3.up : Vector3.forward);
 			float r = radius * Math.Max(k[(direction + 1) % 3], k[(direction + 2) % 3]);
 			float half = Math.Max(0, height * k[direction] * 0.5f - r);
-			Vector3 c = transform.TransformPoint(center);
-			return new[] { Shape.Round(c - axis * half, c + axis * half, r) };
+			return new[] { Shape.Round(bc - axis * half, bc + axis * half, r) };
 		}
 	}
 
 	public class MeshCollider : Collider {
 		public Mesh sharedMesh;
-		[NonSerialized] Shape[] cache;
+		[NonSerialized] Shape[] cache = new Shape[0];
 		[NonSerialized] object[] cacheKey;
+		[NonSerialized] Vector3 cacheCentre;
+		[NonSerialized] float cacheRadius;
+
+		internal override void Refresh() { shapes = Shapes(); bc = cacheCentre; br = cacheRadius; }
 
 		// World triangles, rebuilt when the mesh data or the transform changes.
 		internal override Shape[] Shapes() {
-			if (sharedMesh == null) return new Shape[0];
+			if (sharedMesh == null) { cacheCentre = transform.position; cacheRadius = 0; return cache = new Shape[0]; }
 			Vector3[] v = sharedMesh.verts;
 			Quaternion q = transform.rotation;
 			var key = new List<object> { v, transform.position, transform.lossyScale, new Vector3(q.x, q.y, q.z), q.w };
@@ -70,10 +78,17 @@ namespace UnityEngine {
 			for (int i = 0; same && i < key.Count; i++) same = key[i].Equals(cacheKey[i]);
 			if (same) return cache;
 			var w = new Vector3[v.Length];
-			for (int i = 0; i < v.Length; i++) w[i] = transform.TransformPoint(v[i]);
+			Vector3 lo = Vector3.one * float.MaxValue, hi = Vector3.one * float.MinValue;
+			for (int i = 0; i < v.Length; i++) {
+				w[i] = transform.TransformPoint(v[i]);
+				lo = new Vector3(Math.Min(lo.x, w[i].x), Math.Min(lo.y, w[i].y), Math.Min(lo.z, w[i].z));
+				hi = new Vector3(Math.Max(hi.x, w[i].x), Math.Max(hi.y, w[i].y), Math.Max(hi.z, w[i].z));
+			}
 			var list = new List<Shape>();
 			foreach (int[] t in sharedMesh.subs)
 				for (int i = 0; i + 2 < t.Length; i += 3) list.Add(Shape.Triangle(w[t[i]], w[t[i + 1]], w[t[i + 2]]));
+			cacheCentre = (lo + hi) * 0.5f;
+			cacheRadius = v.Length > 0 ? (hi - lo).magnitude * 0.5f : 0;
 			cacheKey = key.ToArray();
 			return cache = list.ToArray();
 		}

@@ -102,7 +102,8 @@ namespace UnityEngine {
 		}
 
 		static void CopyFields(object source, object target, Dictionary<Object, Object> map) {
-			foreach (FieldInfo f in FieldsToCopy(source.GetType())) f.SetValue(target, CopyValue(f.GetValue(source), map));
+			foreach (FieldInfo f in FieldsToCopy(source.GetType()))
+				f.SetValue(target, f.FieldType == typeof(string) ? f.GetValue(source) ?? "" : CopyValue(f.GetValue(source), map));
 		}
 
 		static object CopyValue(object value, Dictionary<Object, Object> map) {

@@ -19,10 +19,10 @@ namespace UnityEngine {
 		}
 		public static Collider[] OverlapSphere(Vector3 position, float radius) {
 			Shape[] probe = { Shape.Round(position, position, radius) };
-			return Live().FindAll(c => Touch(probe, c.shapes, 0) != null).ToArray();
+			return Live().FindAll(c => (c.bc - position).magnitude <= c.br + radius && Touch(probe, c.World(), 0) != null).ToArray();
 		}
 
-		// Live colliders (of live, active objects, enabled), with their rigidbody and world shapes.
+		// Live colliders (of live, active objects, enabled), with their rigidbody and bounding sphere.
 		static List<Collider> Live() {
 			var list = new List<Collider>();
 			foreach (GameObject go in GameObject.all) {
@@ -32,7 +32,7 @@ namespace UnityEngine {
 					if (c == null || !c.enabled) continue;
 					c.body = null;
 					for (Transform t = c.transform; t != null && c.body == null; t = t.parent) c.body = t.gameObject.GetComponent<Rigidbody>();
-					c.shapes = c.Shapes();
+					c.Refresh();
 					list.Add(c);
 				}
 			}
@@ -45,13 +45,15 @@ namespace UnityEngine {
 			float len = direction.magnitude;
 			if (len < 1e-9f) return hits;
 			Vector3 d = direction / len;
+			Shape segment = float.IsInfinity(maxDistance) ? null : Shape.Round(origin, origin + d * maxDistance, 0);
 			foreach (Collider c in colliders) {
 				if (mover != null ? c.isTrigger || ReferenceEquals(c.body, mover) : c.gameObject.layer == 2) continue;
+				if ((origin + d * Math.Max(0, Math.Min(maxDistance, Vector3.Dot(c.bc - origin, d))) - c.bc).sqrMagnitude > c.br * c.br) continue;
 				var hit = new RaycastHit { distance = maxDistance };
-				foreach (Shape s in c.shapes) {
+				foreach (Shape s in c.World()) {
 					float t;
 					Vector3 n;
-					if (s.Ray(origin, d, out t, out n) && t <= hit.distance) { hit.distance = t; hit.normal = n; hit.collider = c; }
+					if ((segment == null || s.Near(segment, 0)) && s.Ray(origin, d, out t, out n) && t <= hit.distance) { hit.distance = t; hit.normal = n; hit.collider = c; }
 				}
 				if (hit.collider != null) { hit.point = origin + d * hit.distance; hits.Add(hit); }
 			}
@@ -59,11 +61,14 @@ namespace UnityEngine {
 			return hits;
 		}
 
-		// Deepest contact between two shape sets; normal points from the second into the first.
+		// Deepest contact between two colliders (or shape sets); normal points from the second into the first.
+		static Contact Touch(Collider a, Collider b, float skin) {
+			return (a.bc - b.bc).magnitude > a.br + b.br + skin ? null : Touch(a.World(), b.World(), skin);
+		}
 		static Contact Touch(Shape[] sa, Shape[] sb, float skin) {
 			Contact best = null;
 			foreach (Shape a in sa) foreach (Shape b in sb) {
-				if (!a.Near(b, skin)) continue;
+				nears++; if (!a.Near(b, skin)) continue;
 				Contact k = Sat(a, b, skin);
 				if (k != null && (best == null || k.depth > best.depth)) best = k;
 			}
@@ -71,7 +76,8 @@ namespace UnityEngine {
 		}
 
 		// Separating axes: face normals, edge crosses and the closest-points axis (round shapes project with their radius).
-		static Contact Sat(Shape a, Shape b, float skin) {
+		static int sats, nears;
+		static Contact Sat(Shape a, Shape b, float skin) { sats++;
 			Vector3 pa = a.c, pb = b.Closest(pa);
 			for (int i = 0; i < 8; i++) { pa = a.Closest(pb); pb = b.Closest(pa); }
 			var k = new Contact { depth = float.MaxValue, normal = Vector3.up };
@@ -99,7 +105,9 @@ namespace UnityEngine {
 
 		// One physics step: move the non-kinematic bodies, then report the contacts of colliders that have a rigidbody.
 		internal static void Simulate(float dt) {
+			var sw = System.Diagnostics.Stopwatch.StartNew();
 			List<Collider> live = Live();
+			long t0 = sw.ElapsedTicks;
 			var bodies = new List<Rigidbody>();
 			foreach (GameObject go in GameObject.all)
 				if (!go.isPrefab && !go.destroyed && go.activeInHierarchy) bodies.AddRange(go.GetComponents<Rigidbody>());
@@ -111,6 +119,7 @@ namespace UnityEngine {
 				}
 				rb.force = Vector3.zero;
 			}
+			long t1 = sw.ElapsedTicks;
 			var found = new List<Contact>();
 			var now = new HashSet<long>();
 			for (int i = 0; i < live.Count; i++) for (int j = i + 1; j < live.Count; j++) {
@@ -118,7 +127,7 @@ namespace UnityEngine {
 				if (ReferenceEquals(a.body, b.body)) continue;
 				bool trigger = a.isTrigger || b.isTrigger;
 				if (!trigger && !Dynamic(a.body) && !Dynamic(b.body)) continue;
-				Contact k = Touch(a.shapes, b.shapes, Skin);
+				Contact k = Touch(a, b, Skin);
 				if (k == null) continue;
 				long key = ((long)Math.Min(a.id, b.id) << 32) + Math.Max(a.id, b.id);
 				now.Add(key);
@@ -126,6 +135,7 @@ namespace UnityEngine {
 				found.Add(k);
 			}
 			contacts = now;
+			long t2 = sw.ElapsedTicks;
 			foreach (Contact k in found) {
 				if (k.trigger) {
 					string message = k.stay ? "OnTriggerStay" : "OnTriggerEnter";
@@ -137,6 +147,7 @@ namespace UnityEngine {
 					Send(k.b, message, new Collision(k.a, k.point, -k.normal));
 				}
 			}
+			if (Time.frameCount % 10 == 0) Console.WriteLine("live " + t0 / 1e6 + " move " + (t1 - t0) / 1e6 + " pairs " + (t2 - t1) / 1e6 + " send " + (sw.ElapsedTicks - t2) / 1e6 + " found " + found.Count + " sat " + sats + " near " + nears); sats = nears = 0;
 		}
 
 		static bool Dynamic(Rigidbody rb) { return rb != null && !rb.isKinematic; }
@@ -157,7 +168,7 @@ namespace UnityEngine {
 				Vector3 dir = move / len, normal = Vector3.zero;
 				foreach (Collider c in own) {
 					if (c.isTrigger) continue;
-					foreach (Shape s in c.shapes) {
+					foreach (Shape s in c.World()) {
 						float extent = s.Extent(dir);
 						List<RaycastHit> hits = Cast(live, s.c, dir, len + extent, rb);
 						if (hits.Count > 0 && hits[0].distance - extent < len) { len = Math.Max(0, hits[0].distance - extent); normal = hits[0].normal; }
@@ -173,7 +184,7 @@ namespace UnityEngine {
 					if (c.isTrigger) continue;
 					foreach (Collider o in live) {
 						if (o.isTrigger || ReferenceEquals(o.body, rb)) continue;
-						Contact k = Touch(c.shapes, o.shapes, 0);
+						Contact k = Touch(c, o, 0);
 						if (k == null || k.depth <= 0) continue;
 						t.position = t.position + k.normal * k.depth;
 						Block(rb, k.normal);
@@ -185,7 +196,7 @@ namespace UnityEngine {
 			}
 		}
 
-		static void Refresh(List<Collider> colliders) { foreach (Collider c in colliders) c.shapes = c.Shapes(); }
+		static void Refresh(List<Collider> colliders) { foreach (Collider c in colliders) c.Refresh(); }
 		static void Block(Rigidbody rb, Vector3 n) {
 			float into = Vector3.Dot(rb.velocity, n);
 			if (into < 0) rb.velocity = rb.velocity - n * into;
