@@ -83,11 +83,13 @@ public static class Program {
 	}
 
 	static void Set(string objectName, string componentField, string value) {
-		string[] parts = componentField.Split('.');
+		string[] parts = componentField.Split('.', '[', ']');
 		Component c = GameObject.Find(objectName).GetComponent(parts[0]);
 		FieldInfo f = c.GetType().GetField(parts[1], BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
-		object v = f.FieldType.IsEnum ? Enum.Parse(f.FieldType, value) : Convert.ChangeType(value, f.FieldType, CultureInfo.InvariantCulture);
-		f.SetValue(c, v);
+		Type type = f.FieldType.IsArray ? f.FieldType.GetElementType() : f.FieldType;
+		object v = type.IsEnum ? Enum.Parse(type, value) : Convert.ChangeType(value, type, CultureInfo.InvariantCulture);
+		if (f.FieldType.IsArray) ((Array)f.GetValue(c)).SetValue(v, int.Parse(parts[2]));
+		else f.SetValue(c, v);
 		Console.WriteLine(objectName + " " + componentField + " = " + v);
 	}
 }

@@ -297,7 +297,7 @@ public static class Scene {
 			break;
 		case WeaponType.Shotgun:
 			Stats(c, FiringMode.Single, 1.5f, 6, 2.5f, 0.1f, 10, 30);
-			c.maxSpread = 0.05f;
+			c.maxSpread = 0.04f;
 			Shotgun shotgun = w.AddComponent<Shotgun>();
 			shotgun.weaponController = c;
 			shotgun.barrel = Child("Barrel", w).transform;
@@ -372,6 +372,9 @@ public static class Scene {
 		c.damage = damage;
 		c.range = range;
 		c.bulletSpeed = speed;
+		c.recoil = 0.02f;
+		c.recoilRecoverySpeed = 10;
+		c.maxSpread = 0.08f;
 	}
 
 	static Transform Projectile(WeaponType type, Transform explosion) {

@@ -53,5 +53,12 @@ namespace UnityEngine {
 		}
 
 		public static void Quit() { Broadcast("OnApplicationQuit"); }
+
+		// Clears the scene and the prefabs, so that a test can build its own.
+		public static void Reset() {
+			Network.Disconnect();
+			foreach (GameObject go in GameObject.all.ToArray()) Object.DestroyImmediate(go);
+			destroys.Clear();
+		}
 	}
 }

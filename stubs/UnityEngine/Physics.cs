@@ -19,7 +19,7 @@ namespace UnityEngine {
 		}
 		public static Collider[] OverlapSphere(Vector3 position, float radius) {
 			Shape[] probe = { Shape.Round(position, position, radius) };
-			return Live().FindAll(c => (c.bc - position).magnitude <= c.br + radius && Touch(probe, c.World(), 0) != null).ToArray();
+			return Live().FindAll(c => (c.bc - position).magnitude <= c.br + radius && Touch(probe, c, 0, false) != null).ToArray();
 		}
 
 		// Live colliders (of live, active objects, enabled), with their rigidbody and bounding sphere.
@@ -50,7 +50,7 @@ namespace UnityEngine {
 				if (mover != null ? c.isTrigger || ReferenceEquals(c.body, mover) : c.gameObject.layer == 2) continue;
 				if ((origin + d * Math.Max(0, Math.Min(maxDistance, Vector3.Dot(c.bc - origin, d))) - c.bc).sqrMagnitude > c.br * c.br) continue;
 				var hit = new RaycastHit { distance = maxDistance };
-				foreach (Shape s in c.World()) {
+				foreach (Shape s in c.Near(segment, 0)) {
 					float t;
 					Vector3 n;
 					if ((segment == null || s.Near(segment, 0)) && s.Ray(origin, d, out t, out n) && t <= hit.distance) { hit.distance = t; hit.normal = n; hit.collider = c; }
@@ -61,25 +61,30 @@ namespace UnityEngine {
 			return hits;
 		}
 
-		// Deepest contact between two colliders (or shape sets); normal points from the second into the first.
+		// Deepest contact between two colliders; normal points from the second into the first.
 		static Contact Touch(Collider a, Collider b, float skin) {
-			return (a.bc - b.bc).magnitude > a.br + b.br + skin ? null : Touch(a.World(), b.World(), skin);
+			if ((a.bc - b.bc).magnitude > a.br + b.br + skin) return null;
+			return a.World().Length <= b.World().Length ? Touch(a.World(), b, skin, false) : Touch(b.World(), a, skin, true);
 		}
-		static Contact Touch(Shape[] sa, Shape[] sb, float skin) {
+		static Contact Touch(Shape[] shapes, Collider c, float skin, bool flip) {
 			Contact best = null;
-			foreach (Shape a in sa) foreach (Shape b in sb) {
-				nears++; if (!a.Near(b, skin)) continue;
-				Contact k = Sat(a, b, skin);
+			foreach (Shape x in shapes) foreach (Shape y in c.Near(x, skin)) {
+				if (!x.Near(y, skin)) continue;
+				Contact k = flip ? Sat(y, x, skin) : Sat(x, y, skin);
 				if (k != null && (best == null || k.depth > best.depth)) best = k;
 			}
 			return best;
 		}
 
 		// Separating axes: face normals, edge crosses and the closest-points axis (round shapes project with their radius).
-		static int sats, nears;
-		static Contact Sat(Shape a, Shape b, float skin) { sats++;
+		static Contact Sat(Shape a, Shape b, float skin) {
 			Vector3 pa = a.c, pb = b.Closest(pa);
-			for (int i = 0; i < 8; i++) { pa = a.Closest(pb); pb = b.Closest(pa); }
+			for (int i = 0; i < 8; i++) {
+				Vector3 last = pa;
+				pa = a.Closest(pb);
+				pb = b.Closest(pa);
+				if ((pa - last).sqrMagnitude < 1e-12f) break;
+			}
 			var k = new Contact { depth = float.MaxValue, normal = Vector3.up };
 			if (!Axis(a, b, pa - pb, skin, k)) return null;
 			foreach (Vector3 n in a.axes) if (!Axis(a, b, n, skin, k)) return null;
@@ -105,9 +110,7 @@ namespace UnityEngine {
 
 		// One physics step: move the non-kinematic bodies, then report the contacts of colliders that have a rigidbody.
 		internal static void Simulate(float dt) {
-			var sw = System.Diagnostics.Stopwatch.StartNew();
 			List<Collider> live = Live();
-			long t0 = sw.ElapsedTicks;
 			var bodies = new List<Rigidbody>();
 			foreach (GameObject go in GameObject.all)
 				if (!go.isPrefab && !go.destroyed && go.activeInHierarchy) bodies.AddRange(go.GetComponents<Rigidbody>());
@@ -119,12 +122,11 @@ namespace UnityEngine {
 				}
 				rb.force = Vector3.zero;
 			}
-			long t1 = sw.ElapsedTicks;
 			var found = new List<Contact>();
 			var now = new HashSet<long>();
-			for (int i = 0; i < live.Count; i++) for (int j = i + 1; j < live.Count; j++) {
+			for (int i = 0; i < live.Count; i++) for (int j = 0; live[i].body != null && j < live.Count; j++) {
 				Collider a = live[i], b = live[j];
-				if (ReferenceEquals(a.body, b.body)) continue;
+				if (ReferenceEquals(a.body, b.body) || b.body != null && j < i) continue;
 				bool trigger = a.isTrigger || b.isTrigger;
 				if (!trigger && !Dynamic(a.body) && !Dynamic(b.body)) continue;
 				Contact k = Touch(a, b, Skin);
@@ -135,7 +137,6 @@ namespace UnityEngine {
 				found.Add(k);
 			}
 			contacts = now;
-			long t2 = sw.ElapsedTicks;
 			foreach (Contact k in found) {
 				if (k.trigger) {
 					string message = k.stay ? "OnTriggerStay" : "OnTriggerEnter";
@@ -147,7 +148,6 @@ namespace UnityEngine {
 					Send(k.b, message, new Collision(k.a, k.point, -k.normal));
 				}
 			}
-			if (Time.frameCount % 10 == 0) Console.WriteLine("live " + t0 / 1e6 + " move " + (t1 - t0) / 1e6 + " pairs " + (t2 - t1) / 1e6 + " send " + (sw.ElapsedTicks - t2) / 1e6 + " found " + found.Count + " sat " + sats + " near " + nears); sats = nears = 0;
 		}
 
 		static bool Dynamic(Rigidbody rb) { return rb != null && !rb.isKinematic; }
@@ -221,10 +221,7 @@ namespace UnityEngine {
 		Shape(int kind, Vector3 c, Vector3[] pts, Vector3[] axes, Vector3[] edges, float r) {
 			this.kind = kind; this.c = c; this.pts = pts; this.axes = axes; this.edges = edges; this.r = r;
 			min = max = pts[0];
-			foreach (Vector3 p in pts) {
-				min = new Vector3(Math.Min(min.x, p.x), Math.Min(min.y, p.y), Math.Min(min.z, p.z));
-				max = new Vector3(Math.Max(max.x, p.x), Math.Max(max.y, p.y), Math.Max(max.z, p.z));
-			}
+			foreach (Vector3 p in pts) { min = Min(min, p); max = Max(max, p); }
 			min = min - Vector3.one * r;
 			max = max + Vector3.one * r;
 		}
@@ -239,6 +236,9 @@ namespace UnityEngine {
 				pts[i] = c + axes[0] * ((i & 1) == 0 ? -half[0] : half[0]) + axes[1] * ((i & 2) == 0 ? -half[1] : half[1]) + axes[2] * ((i & 4) == 0 ? -half[2] : half[2]);
 			return new Shape(1, c, pts, axes, axes, 0) { half = half };
 		}
+
+		internal static Vector3 Min(Vector3 a, Vector3 b) { return new Vector3(Math.Min(a.x, b.x), Math.Min(a.y, b.y), Math.Min(a.z, b.z)); }
+		internal static Vector3 Max(Vector3 a, Vector3 b) { return new Vector3(Math.Max(a.x, b.x), Math.Max(a.y, b.y), Math.Max(a.z, b.z)); }
 
 		internal bool Near(Shape o, float skin) {
 			return min.x <= o.max.x + skin && o.min.x <= max.x + skin && min.y <= o.max.y + skin && o.min.y <= max.y + skin
