@@ -33,7 +33,6 @@ namespace UnityEngine {
 		internal static readonly Dictionary<int, NetworkView> views = new Dictionary<int, NetworkView>();
 		static readonly List<Peer> peers = new List<Peer>();
 		static readonly List<Buffered> buffer = new List<Buffered>();
-		static readonly System.Diagnostics.Stopwatch clock = System.Diagnostics.Stopwatch.StartNew();
 		static TcpListener listener;
 		static int me, nextPlayer, maxConnections, lastViewID, stateStep;
 		static double clockOffset, connectStart;
@@ -41,7 +40,9 @@ namespace UnityEngine {
 
 		public static NetworkPeerType peerType { get; private set; }
 		public static NetworkPlayer player { get { return new NetworkPlayer(me); } }
-		public static double time { get { return clock.Elapsed.TotalSeconds + clockOffset; } }
+		public static double time { get { return Clock() + clockOffset; } }
+		// The machine's monotonic clock, as the engine's network time is: it is not near zero when a server starts.
+		static double Clock() { return System.Diagnostics.Stopwatch.GetTimestamp() / (double)System.Diagnostics.Stopwatch.Frequency; }
 		public static bool isServer { get { return peerType == NetworkPeerType.Server; } }
 		public static bool isClient { get { return peerType == NetworkPeerType.Client; } }
 
@@ -58,7 +59,7 @@ namespace UnityEngine {
 			maxConnections = connections;
 			me = 0;
 			nextPlayer = 1;
-			clockOffset = -clock.Elapsed.TotalSeconds;
+			clockOffset = 0;
 			buffer.Clear();
 			peerType = NetworkPeerType.Server;
 			initPending = true;
@@ -76,7 +77,7 @@ namespace UnityEngine {
 				return NetworkConnectionError.ConnectionFailed;
 			}
 			socket.NoDelay = true;
-			connectStart = clock.Elapsed.TotalSeconds;
+			connectStart = Clock();
 			peers.Add(new Peer { socket = socket });
 			peerType = NetworkPeerType.Connecting;
 			return NetworkConnectionError.NoError;
@@ -246,7 +247,7 @@ namespace UnityEngine {
 			switch (type) {
 			case Welcome:
 				me = r.ReadInt32();
-				clockOffset = r.ReadDouble() - (connectStart + clock.Elapsed.TotalSeconds) / 2;
+				clockOffset = r.ReadDouble() - (connectStart + Clock()) / 2;
 				peerType = NetworkPeerType.Client;
 				break;
 			case Ready:

@@ -1,0 +1,208 @@
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+public class Weapons {
+	static int Active(WeaponType type) {
+		return WeaponManager.Instance.projectilePools[(int)type].GetComponentsInChildren<ObjectPoolItem>(true).Count(i => i.isActive);
+	}
+
+	static WeaponController Hold(PlayerController p, WeaponType type, float x = 10, float z = 2) {
+		p.weaponIDs[0] = (int)type;
+		H.Aim(x, z);
+		H.Step(2);
+		p.GetWeapon(0).recoil = 0;
+		return p.GetWeapon(0);
+	}
+
+	[Fact]
+	public void EveryWeaponTypeFires() {
+		PlayerController p = H.Spawn();
+		for (int t = 0; t < 12; t++) {
+			WeaponController w = Hold(p, (WeaponType)t);
+			H.Press(KeyCode.Mouse0);
+			Assert.True(Active((WeaponType)t) > 0, (WeaponType)t + " fired nothing");
+			Assert.True(w.ammo == w.clipSize - 1 || w.GetReloadStatusNormalized() < 1, (WeaponType)t + " spent no ammo");
+		}
+	}
+
+	[Fact]
+	public void BulletHitsPlayerButNotShooterAndWall() {
+		PlayerController p = H.Spawn();
+		PlayerController target = H.Target(8, 2);
+		WeaponController w = Hold(p, WeaponType.Pistol);
+		w.fireRate = 100;
+		w.Shoot();
+		H.Step(10);
+		Assert.Equal(0.8f, target.health, 3);
+		Assert.Equal(1, p.health);
+		Assert.Equal(0, Active(WeaponType.Pistol));
+		target.transform.position = new Vector3(8, 0, 5);
+		w.TriggerReleased();
+		w.Shoot();
+		H.Step(15);
+		BulletHitController hit = Object.FindObjectsOfType(typeof(BulletHitController)).Cast<BulletHitController>().Single();
+		Assert.Equal(10.5f, hit.transform.position.x, 1);
+		Assert.Equal("Hit", hit.audio.lastPlayedOneShot.name);
+	}
+
+	[Fact]
+	public void GrenadeExplodesWithLightAndScorchMarks() {
+		PlayerController p = H.Spawn();
+		WeaponController w = Hold(p, WeaponType.GrenadeLauncher, 5, -5);
+		foreach (Grenade g in WeaponManager.Instance.projectilePools[5].GetComponentsInChildren<Grenade>(true)) g.lifeTime = 0.5f;
+		H.Press(KeyCode.Mouse0);
+		Assert.Equal(1, Active(WeaponType.GrenadeLauncher));
+		H.Step(25);
+		Assert.Equal(0, Active(WeaponType.GrenadeLauncher));
+		Explosion e = (Explosion)Object.FindObjectOfType(typeof(Explosion));
+		Assert.True(e.light.enabled);
+		Assert.Equal("Explosion", e.audio.lastPlayedOneShot.name);
+		Decal[] decals = GameObject.Find("DecalSystem").GetComponentsInChildren<Decal>();
+		Assert.Equal(32, decals.Length);
+		Assert.All(decals, d => Assert.True((d.transform.position - e.transform.position).magnitude < 3.5f));
+		Assert.True(p.health < 0.9f);
+	}
+
+	[Fact]
+	public void FireballSetsPlayerOnFire() {
+		H.Spawn();
+		PlayerController target = H.Target(8, 2);
+		ObjectPoolItem item = WeaponManager.Instance.fireballPool.Allocate();
+		item.transform.position = new Vector3(8, 1.5f, 2);
+		item.GetComponent<Fireball>().SetTypeAndOwner((int)WeaponType.NapalmLauncher, GameNode.LocalInstance.networkView.viewID);
+		H.Step(2);
+		Assert.True(target.isOnFire);
+		float health = target.health;
+		Assert.True(health < 1);
+		target.transform.position = new Vector3(8, 0, 5);
+		H.Step(10);
+		Assert.True(target.health < health);
+	}
+
+	[Fact]
+	public void FiringShowsMuzzleEffectsLaserAndTrail() {
+		PlayerController p = H.Spawn();
+		WeaponController w = Hold(p, WeaponType.Pistol);
+		LineRenderer laser = w.GetComponentInChildren<LineRenderer>();
+		Assert.Equal(10.5f, laser.positions[1].x, 2);
+		H.Press(KeyCode.Mouse0);
+		Assert.True(w.light.enabled);
+		Assert.True(w.fireParticles.isPlaying);
+		Assert.Equal(w.firingSound, w.audio.lastPlayedOneShot);
+		Bullet b = WeaponManager.Instance.projectilePools[0].GetComponentsInChildren<Bullet>().Single();
+		Assert.True(b.planeMesh.localScale.x > 0);
+		w = Hold(p, WeaponType.VolleyGun);
+		Transform barrel = w.GetComponent<VolleyGun>().barrelBone;
+		Quaternion before = barrel.localRotation;
+		H.Press(KeyCode.Mouse0);
+		Assert.NotEqual(before, barrel.localRotation);
+	}
+
+	[Fact]
+	public void FiringModesSingleBurstAuto() {
+		PlayerController p = H.Spawn();
+		WeaponController w = Hold(p, WeaponType.Pistol);
+		w.fireRate = 1000;
+		H.Press(KeyCode.Mouse0, 5);
+		Assert.Equal(11, w.ammo);
+		H.Press(KeyCode.Mouse0);
+		Assert.Equal(10, w.ammo);
+		w = Hold(p, WeaponType.BullPuppy);
+		H.Press(KeyCode.Mouse0);
+		H.Step(30);
+		Assert.Equal(w.clipSize - w.BurstSize, w.ammo);
+		w = Hold(p, WeaponType.SAW);
+		w.fireRate = 50;
+		H.Press(KeyCode.Mouse0, 10);
+		Assert.Equal(w.clipSize - 10, w.ammo);
+	}
+
+	[Fact]
+	public void ReloadByKeyAndOnEmptyClip() {
+		PlayerController p = H.Spawn();
+		WeaponController w = Hold(p, WeaponType.Shotgun);
+		w.reloadTime = 0.1f;
+		w.fireRate = 1000;
+		H.Press(KeyCode.Mouse0);
+		Assert.Equal(5, w.ammo);
+		H.Press(KeyCode.R);
+		Assert.True(w.GetReloadStatusNormalized() < 1);
+		H.Step(5);
+		Assert.Equal(6, w.ammo);
+		for (int i = 0; i < 6; i++) H.Press(KeyCode.Mouse0);
+		Assert.Equal(0, w.ammo);
+		H.Step(5);
+		Assert.Equal(6, w.ammo);
+	}
+
+	[Fact]
+	public void ShotgunFiresNineSpreadPellets() {
+		PlayerController p = H.Spawn();
+		WeaponController w = Hold(p, WeaponType.Shotgun);
+		w.Shoot();
+		Bullet[] pellets = WeaponManager.Instance.projectilePools[1].GetComponentsInChildren<Bullet>();
+		Assert.Equal(9, pellets.Length);
+		float[] sideways = pellets.Select(b => Vector3.Dot(b.direction, w.bulletSpawnPoint.right)).OrderBy(x => x).ToArray();
+		Assert.Equal(9, sideways.Distinct().Count());
+		Assert.Equal(-sideways[0], sideways[8], 3);
+		Assert.Equal(0, sideways[4], 3);
+	}
+
+	// A bullet meets the wall along z = 8 (x 5.5 to 7.5) at a glancing angle and bounces, head on and stops.
+	[Fact]
+	public void RicochetOnGlancingHitOnly() {
+		PlayerController p = H.Spawn(2, 7);
+		WeaponController w = Hold(p, WeaponType.Pistol, 6.5f, 7.5f);
+		w.fireRate = 1000;
+		w.Shoot();
+		Bullet b = WeaponManager.Instance.projectilePools[0].GetComponentsInChildren<Bullet>().Single();
+		H.Step(7);
+		Assert.True(b.GetComponent<ObjectPoolItem>().isActive);
+		Assert.True(b.direction.z < 0);
+		p.transform.position = new Vector3(6.5f, 0, 4);
+		H.Aim(6.5f, 9);
+		H.Step();
+		w.TriggerReleased();
+		w.Shoot();
+		H.Step(6);
+		Assert.Equal(0, Active(WeaponType.Pistol));
+	}
+
+	// Through the wall tile at (7, 3).
+	[Fact]
+	public void VolleyPenetratesWallWithPenalty() {
+		PlayerController p = H.Spawn(7, 5);
+		WeaponController w = Hold(p, WeaponType.VolleyGun, 7, 1);
+		PlayerController target = H.Target(7, 1.5f);
+		w.damage = 1;
+		w.Shoot();
+		H.Step(20);
+		Assert.Equal(0.9f, target.health, 3);
+	}
+
+	[Fact]
+	public void ExplosionFallsOffAndCoverBlocks() {
+		H.Spawn(9, 9);
+		PlayerController open = H.Target(8, 2), covered = H.Target(4, 5);
+		var blast = new GameObject("Blast").transform;
+		blast.position = new Vector3(2, 1, 5);
+		ExplosionHelper.TestExplosion(blast, 1, 4, 1, (int)WeaponType.GrenadeLauncher);
+		H.Step();
+		Assert.Equal(1, covered.health);
+		blast.position = new Vector3(6, 1, 2);
+		ExplosionHelper.TestExplosion(blast, 1, 4, 1, (int)WeaponType.GrenadeLauncher);
+		H.Step();
+		Assert.Equal(Mathf.Sqrt(5) / 4, open.health, 3);
+	}
+
+	[Fact]
+	public void EmptyPoolGivesNull() {
+		H.Host();
+		ObjectPool pool = WeaponManager.Instance.projectilePools[(int)WeaponType.Rocketlauncher];
+		for (int i = 0; i < 6; i++) Assert.NotNull(pool.Allocate());
+		Assert.Null(pool.Allocate());
+		pool.GetComponentsInChildren<ObjectPoolItem>()[2].Deactivate();
+		Assert.Equal(2, pool.Allocate().index);
+	}
+}
