@@ -93,7 +93,7 @@ namespace UnityEngine {
 			var list = new List<FieldInfo>();
 			for (Type t = type; t != typeof(Component) && t != typeof(Object) && t != null; t = t.BaseType) {
 				foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)) {
-					if (f.IsNotSerialized || typeof(Delegate).IsAssignableFrom(f.FieldType)) continue;
+					if ((f.Attributes & FieldAttributes.NotSerialized) != 0 || typeof(Delegate).IsAssignableFrom(f.FieldType)) continue;
 					if (t.Assembly == engine || f.IsPublic || f.IsDefined(typeof(SerializeField), false)) list.Add(f);
 				}
 			}
