@@ -17,12 +17,12 @@ public class ScoreList : MonoBehaviour {
 		}
 		updateNeeded = false;
 		
-		GameNode[] nodes = FindObjectsOfType(typeof(GameNode)).Cast<GameNode>().OrderByDescending(n => n.kills - n.deaths).ToArray();
+		GameNode[] nodes = FindObjectsOfType(typeof(GameNode)).Cast<GameNode>().OrderByDescending(n => n.score).ToArray();
 		
 		rows.Clear();
 		rows.Add(string.Format("{0,-20}{1,6}{2,7}{3,6}", "Name", "Kills", "Deaths", "Score"));
 		foreach(GameNode node in nodes) {
-			rows.Add(string.Format("{0,-20}{1,6}{2,7}{3,6}", node.playerName, node.kills, node.deaths, node.kills - node.deaths));
+			rows.Add(string.Format("{0,-20}{1,6}{2,7}{3,6}", node.playerName, node.kills, node.deaths, node.score));
 		}
 		
 		if(GameNode.Server && GameNode.Server.currentGameMode == MultiplayerGameMode.TeamDeathmatch) {

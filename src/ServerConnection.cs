@@ -17,16 +17,11 @@ public class ServerConnection
 
 	public void Send (Action<OutputStream> callback)
 	{
-		string host = "127.0.0.1";
-		int port = 5000;
-		if (SettingsHolder.Instance != null) {
-			host = SettingsHolder.Instance.saveData.StatsServerAddress;
-			port = SettingsHolder.Instance.saveData.StatsServerPort;
-		}
+		SaveData settings = SettingsHolder.Instance ? SettingsHolder.Instance.saveData : new SaveData ();
 		OutputStream reply = null;
 		try {
 			using (TcpClient client = new TcpClient ()) {
-				if (!client.ConnectAsync (host, port).Wait (timeout))
+				if (!client.ConnectAsync (settings.StatsServerAddress, settings.StatsServerPort).Wait (timeout))
 					throw new TimeoutException ();
 				client.SendTimeout = client.ReceiveTimeout = timeout;
 				NetworkStream s = client.GetStream ();

@@ -93,7 +93,7 @@ public static class Scene {
 		Transform fireballPool = Pool("FireballPool", Fireball(), 30, true);
 		Transform ebolaNodePool = Pool("EbolaNodePool", EbolaNode(), 8, true);
 		for (int i = 0; i < 12; i++) {
-			weapons[i] = Weapon((WeaponType)i, explosion);
+			weapons[i] = Weapon((WeaponType)i);
 			projectilePools[i] = Pool(((WeaponType)i) + "ProjectilePool", Projectile((WeaponType)i, explosion), PoolSize((WeaponType)i), true);
 			pickupPools[i] = Pool(((WeaponType)i) + "PickupPool", Pickup((WeaponType)i), 4, true);
 		}
@@ -268,7 +268,7 @@ public static class Scene {
 		return p.transform;
 	}
 
-	static WeaponController Weapon(WeaponType type, Transform explosion) {
+	static WeaponController Weapon(WeaponType type) {
 		GameObject w = Obj(type.ToString(), null);
 		Model(w);
 		Light(w, 2, 4);
