@@ -13,6 +13,7 @@ public class PlayerController : MonoBehaviour
 	public Vector3 walkVelocity;
 	public float walkSpeed = 5;
 	public float bodyRadius = 0.5f;
+	public float pushDamping = 5;
 
 	private HandAnimator hands;
 	private WeaponController[] held = new WeaponController[2];
@@ -21,6 +22,7 @@ public class PlayerController : MonoBehaviour
 	private NetworkViewID lastAttacker;
 	private int fireWeapon;
 	private int levelLayer;
+	private Vector3 pushVelocity;
 
 	void Awake()
 	{
@@ -61,7 +63,7 @@ public class PlayerController : MonoBehaviour
 
 	public void TakeHit(Vector3 point, Vector3 direction, float damage, float force, NetworkViewID attacker, int weaponID)
 	{
-		networkView.RPC("TakeHitRPC", RPCMode.All, damage, attacker, weaponID);
+		networkView.RPC("TakeHitRPC", RPCMode.All, direction, damage, force, attacker, weaponID);
 	}
 
 	public void SetOnFire(float damage, int weaponType)
@@ -70,10 +72,13 @@ public class PlayerController : MonoBehaviour
 	}
 
 	[RPC]
-	void TakeHitRPC(float damage, NetworkViewID attacker, int weaponID)
+	void TakeHitRPC(Vector3 direction, float damage, float force, NetworkViewID attacker, int weaponID)
 	{
-		if (networkView.isMine)
-			Damage(damage, attacker, weaponID);
+		if (!networkView.isMine)
+			return;
+		if (!isDead)
+			pushVelocity += direction.normalized * force;
+		Damage(damage, attacker, weaponID);
 	}
 
 	[RPC]
@@ -100,6 +105,7 @@ public class PlayerController : MonoBehaviour
 		isOnFire = false;
 		fireTimer = 0;
 		walkVelocity = Vector3.zero;
+		pushVelocity = Vector3.zero;
 		NetworkViewID self = ownerNode.networkView.viewID;
 		WeaponDataTracking.OnDeath();
 		if (attacker == self)
@@ -132,8 +138,10 @@ public class PlayerController : MonoBehaviour
 		}
 		Vector3 axes = new Vector3(Input.GetAxis("Horizontal"), 0, Input.GetAxis("Vertical"));
 		walkVelocity = (axes.magnitude > 1 ? axes.normalized : axes) * walkSpeed;
-		Move(new Vector3(walkVelocity.x, 0, 0) * Time.deltaTime);
-		Move(new Vector3(0, 0, walkVelocity.z) * Time.deltaTime);
+		Vector3 velocity = walkVelocity + pushVelocity;
+		Move(new Vector3(velocity.x, 0, 0) * Time.deltaTime);
+		Move(new Vector3(0, 0, velocity.z) * Time.deltaTime);
+		pushVelocity *= Mathf.Max(0, 1 - pushDamping * Time.deltaTime);
 
 		Vector3 mouse = Input.mousePosition;
 		mouse.z = Camera.main.transform.position.y - transform.position.y;

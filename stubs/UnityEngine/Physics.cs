@@ -39,7 +39,7 @@ namespace UnityEngine {
 			return list;
 		}
 
-		// Hits sorted by distance, one per collider; a mover skips triggers and its own colliders, a query the Ignore Raycast layer.
+		// Hits sorted by distance, one per collider; a mover skips triggers, its own colliders and layers it does not collide with, a query the Ignore Raycast layer.
 		static List<RaycastHit> Cast(List<Collider> colliders, Vector3 origin, Vector3 direction, float maxDistance, Rigidbody mover) {
 			var hits = new List<RaycastHit>();
 			float len = direction.magnitude;
@@ -47,7 +47,7 @@ namespace UnityEngine {
 			Vector3 d = direction / len;
 			Shape segment = float.IsInfinity(maxDistance) ? null : Shape.Round(origin, origin + d * maxDistance, 0);
 			foreach (Collider c in colliders) {
-				if (mover != null ? c.isTrigger || ReferenceEquals(c.body, mover) : c.gameObject.layer == 2) continue;
+				if (mover != null ? c.isTrigger || ReferenceEquals(c.body, mover) || !LayerMask.Collide(mover.gameObject.layer, c.gameObject.layer) : c.gameObject.layer == 2) continue;
 				if ((origin + d * Math.Max(0, Math.Min(maxDistance, Vector3.Dot(c.bc - origin, d))) - c.bc).sqrMagnitude > c.br * c.br) continue;
 				var hit = new RaycastHit { distance = maxDistance };
 				foreach (Shape s in c.Near(segment, 0)) {
@@ -126,7 +126,7 @@ namespace UnityEngine {
 			var now = new HashSet<long>();
 			for (int i = 0; i < live.Count; i++) for (int j = 0; live[i].body != null && j < live.Count; j++) {
 				Collider a = live[i], b = live[j];
-				if (ReferenceEquals(a.body, b.body) || b.body != null && j < i) continue;
+				if (ReferenceEquals(a.body, b.body) || b.body != null && j < i || !LayerMask.Collide(a.gameObject.layer, b.gameObject.layer)) continue;
 				bool trigger = a.isTrigger || b.isTrigger;
 				if (!trigger && !Dynamic(a.body) && !Dynamic(b.body)) continue;
 				Contact k = Touch(a, b, Skin);
@@ -183,7 +183,7 @@ namespace UnityEngine {
 				foreach (Collider c in own) {
 					if (c.isTrigger) continue;
 					foreach (Collider o in live) {
-						if (o.isTrigger || ReferenceEquals(o.body, rb)) continue;
+						if (o.isTrigger || ReferenceEquals(o.body, rb) || !LayerMask.Collide(c.gameObject.layer, o.gameObject.layer)) continue;
 						Contact k = Touch(c, o, 0);
 						if (k == null || k.depth <= 0) continue;
 						t.position = t.position + k.normal * k.depth;

@@ -136,6 +136,18 @@ public class Weapons {
 		Assert.Equal(6, w.ammo);
 	}
 
+	// The first node flies on along z = 2.4 while the second waits at the muzzle; a player stepping between them is hurt.
+	[Fact]
+	public void EbolaBoltDamagesPlayerItCrosses() {
+		PlayerController p = H.Spawn(2, 2);
+		Hold(p, WeaponType.eBola);
+		H.Press(KeyCode.Mouse0);
+		H.Step(30);
+		PlayerController target = H.Target(5, 2.4f);
+		H.Step(10);
+		Assert.True(target.health < 1);
+	}
+
 	[Fact]
 	public void ShotgunFiresNineSpreadPellets() {
 		PlayerController p = H.Spawn();
@@ -194,6 +206,19 @@ public class Weapons {
 		ExplosionHelper.TestExplosion(blast, 1, 4, 1, (int)WeaponType.GrenadeLauncher);
 		H.Step();
 		Assert.Equal(Mathf.Sqrt(5) / 4, open.health, 3);
+	}
+
+	// The wall tile at (7, 3) starts at x = 6.5.
+	[Fact]
+	public void ExplosionPushesAwayButNotThroughWall() {
+		H.Spawn(9, 9);
+		PlayerController open = H.Target(5, 6), walled = H.Target(6, 3);
+		var blast = new GameObject("Blast").transform;
+		blast.position = new Vector3(4.5f, 1, 3);
+		ExplosionHelper.TestExplosion(blast, 0.1f, 4, 10, (int)WeaponType.GrenadeLauncher);
+		H.Step(50);
+		Assert.True(open.transform.position.z > 6.3f);
+		Assert.Equal(6, walled.transform.position.x);
 	}
 
 	[Fact]
