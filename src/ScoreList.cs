@@ -17,17 +17,27 @@ public class ScoreList : MonoBehaviour {
 		}
 		updateNeeded = false;
 		
-		GameNode[] nodes = FindObjectsOfType(typeof(GameNode)).Cast<GameNode>().OrderByDescending(n => n.score).ToArray();
+		var nodes = from GameNode node in FindObjectsOfType(typeof(GameNode))
+			orderby node.score descending
+			select node;
 		
 		rows.Clear();
-		rows.Add(string.Format("{0,-20}{1,6}{2,7}{3,6}", "Name", "Kills", "Deaths", "Score"));
+		rows.Add(Row("Name", "Kills", "Deaths", "Score"));
+		int red = 0;
+		int blue = 0;
 		foreach(GameNode node in nodes) {
-			rows.Add(string.Format("{0,-20}{1,6}{2,7}{3,6}", node.playerName, node.kills, node.deaths, node.score));
+			rows.Add(Row(node.playerName, node.kills.ToString(), node.deaths.ToString(), node.score.ToString()));
+			red += node.teamScores[(int)Team.Red];
+			blue += node.teamScores[(int)Team.Blue];
 		}
 		
 		if(GameNode.Server && GameNode.Server.currentGameMode == MultiplayerGameMode.TeamDeathmatch) {
-			rows.Add("Red " + nodes.Sum(n => n.teamScores[(int)Team.Red]) + "  Blue " + nodes.Sum(n => n.teamScores[(int)Team.Blue]));
+			rows.Add("Red " + red + "  Blue " + blue);
 		}
+	}
+	
+	string Row(string name, string kills, string deaths, string score) {
+		return (name + "").PadRight(20) + kills.PadLeft(6) + deaths.PadLeft(7) + score.PadLeft(6);
 	}
 	
 	void OnGUI() {

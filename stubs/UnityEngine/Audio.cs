@@ -26,7 +26,6 @@ namespace UnityEngine
 		[System.NonSerialized] bool playing;
 		[System.NonSerialized] float playEnd, oneShotEnd;
 		[System.NonSerialized] public AudioClip lastPlayedOneShot;
-		[System.NonSerialized] public int oneShotCount;
 
 		float Length(AudioClip c) { return c.length / (pitch > 0f ? pitch : 1f); }
 
@@ -50,7 +49,6 @@ namespace UnityEngine
 			if (c == null)
 				return;
 			lastPlayedOneShot = c;
-			oneShotCount++;
 			oneShotEnd = Mathf.Max(oneShotEnd, Time.time + Length(c));
 		}
 	}

@@ -11,7 +11,6 @@ namespace UnityEngine {
 		internal BitStream(byte[] bytes) { data = new MemoryStream(bytes); reader = new BinaryReader(data); }
 
 		public bool isWriting { get { return writer != null; } }
-		public bool isReading { get { return reader != null; } }
 		internal byte[] ToArray() { return data.ToArray(); }
 		bool CanRead(int n) { return data.Position + n <= data.Length; }
 
@@ -20,8 +19,6 @@ namespace UnityEngine {
 		public void Serialize(ref short value) { if (isWriting) writer.Write(value); else if (CanRead(2)) value = reader.ReadInt16(); }
 		public void Serialize(ref int value) { if (isWriting) writer.Write(value); else if (CanRead(4)) value = reader.ReadInt32(); }
 		public void Serialize(ref float value) { if (isWriting) writer.Write(value); else if (CanRead(4)) value = reader.ReadSingle(); }
-		public void Serialize(ref NetworkViewID value) { Serialize(ref value.id); }
-		public void Serialize(ref NetworkPlayer value) { Serialize(ref value.index); }
 		public void Serialize(ref Vector3 value) { Serialize(ref value.x); Serialize(ref value.y); Serialize(ref value.z); }
 		public void Serialize(ref Quaternion value) { Serialize(ref value.x); Serialize(ref value.y); Serialize(ref value.z); Serialize(ref value.w); }
 	}

@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine: Collider, BoxCollider, SphereCollider, CapsuleCollider, MeshCollider (shapes follow the transform).
+// Stand-in for the Unity engine: Collider, BoxCollider, SphereCollider, MeshCollider (shapes follow the transform).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -41,23 +41,6 @@ namespace UnityEngine {
 			Vector3 h = Vector3.Scale(size, transform.lossyScale) * 0.5f;
 			return new[] { Shape.Box(bc, new[] { q * Vector3.right, q * Vector3.up, q * Vector3.forward },
 				new[] { Math.Abs(h.x), Math.Abs(h.y), Math.Abs(h.z) }) };
-		}
-	}
-
-	public class CapsuleCollider : Collider {
-		public Vector3 center;
-		public float radius = 0.5f;
-		public float height = 2;
-		public int direction = 1;
-
-		internal override void Refresh() { shapes = null; bc = transform.TransformPoint(center); br = Math.Max(radius, height * 0.5f) * Max(transform.lossyScale); }
-		internal override Shape[] Shapes() {
-			Vector3 s = transform.lossyScale;
-			float[] k = { Math.Abs(s.x), Math.Abs(s.y), Math.Abs(s.z) };
-			Vector3 axis = transform.rotation * (direction == 0 ? Vector3.right : direction == 1 ? Vector3.up : Vector3.forward);
-			float r = radius * Math.Max(k[(direction + 1) % 3], k[(direction + 2) % 3]);
-			float half = Math.Max(0, height * k[direction] * 0.5f - r);
-			return new[] { Shape.Round(bc - axis * half, bc + axis * half, r) };
 		}
 	}
 

@@ -30,7 +30,5 @@ namespace UnityEngine
 		static byte B(float f) { return (byte)Mathf.Clamp((int)System.Math.Round(f * 255f), 0, 255); }
 		public static implicit operator Color32(Color c) { return new Color32(B(c.r), B(c.g), B(c.b), B(c.a)); }
 		public static implicit operator Color(Color32 c) { return new Color(c.r / 255f, c.g / 255f, c.b / 255f, c.a / 255f); }
-
-		public override string ToString() { return "RGBA(" + r + ", " + g + ", " + b + ", " + a + ")"; }
 	}
 }

@@ -8,29 +8,21 @@ namespace UnityEngine {
 		public GameObject gameObject { get { return gameObjectField; } }
 		public Transform transform { get { return gameObjectField.transform; } }
 		public override string name { get { return gameObjectField.name; } set { gameObjectField.name = value; } }
-		public string tag { get { return gameObjectField.tag; } set { gameObjectField.tag = value; } }
 
 		internal override void DestroyNow() {
 			destroyed = true;
 			gameObjectField.components.Remove(this);
 		}
 
-		public Component GetComponent(Type type) { return gameObjectField.GetComponent(type); }
 		public T GetComponent<T>() where T : Component { return gameObjectField.GetComponent<T>(); }
-		public T[] GetComponents<T>() where T : Component { return gameObjectField.GetComponents<T>(); }
 		public T GetComponentInChildren<T>() where T : Component { return gameObjectField.GetComponentInChildren<T>(); }
 		public T[] GetComponentsInChildren<T>() where T : Component { return gameObjectField.GetComponentsInChildren<T>(); }
 		public T[] GetComponentsInChildren<T>(bool includeInactive) where T : Component { return gameObjectField.GetComponentsInChildren<T>(includeInactive); }
 
 		public void SendMessage(string methodName) { gameObjectField.SendMessage(methodName); }
-		public void SendMessage(string methodName, object value) { gameObjectField.SendMessage(methodName, value); }
 		public void SendMessage(string methodName, SendMessageOptions options) { gameObjectField.SendMessage(methodName, options); }
 		public void SendMessage(string methodName, object value, SendMessageOptions options) { gameObjectField.SendMessage(methodName, value, options); }
-		public void SendMessageUpwards(string methodName) { gameObjectField.SendMessageUpwards(methodName); }
 		public void SendMessageUpwards(string methodName, object value) { gameObjectField.SendMessageUpwards(methodName, value); }
-		public void SendMessageUpwards(string methodName, object value, SendMessageOptions options) { gameObjectField.SendMessageUpwards(methodName, value, options); }
-		public void BroadcastMessage(string methodName) { gameObjectField.BroadcastMessage(methodName); }
-		public void BroadcastMessage(string methodName, object value) { gameObjectField.BroadcastMessage(methodName, value); }
 
 		public Rigidbody rigidbody { get { return gameObjectField.rigidbody; } }
 		public Collider collider { get { return gameObjectField.collider; } }

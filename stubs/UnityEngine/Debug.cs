@@ -6,7 +6,6 @@ namespace UnityEngine
 	public static class Debug
 	{
 		public static void Log(object message) { Console.Out.WriteLine(message); }
-		public static void LogWarning(object message) { Console.Out.WriteLine("WARNING: " + message); }
 		public static void LogError(object message) { Console.Out.WriteLine("ERROR: " + message); }
 	}
 }

@@ -24,7 +24,6 @@ namespace UnityEngine {
 			}
 			Input.EndFrame();
 			Time.time += Time.fixedDeltaTime;
-			Time.frameCount++;
 		}
 
 		static IEnumerable<MonoBehaviour> LiveScripts() {

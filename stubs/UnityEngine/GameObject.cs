@@ -16,7 +16,6 @@ namespace UnityEngine {
 		public string tag = "Untagged";
 		public int layer;
 
-		public GameObject() : this("New Game Object") {}
 		public GameObject(string name) {
 			this.name = name;
 			isPrefab = FrameLoop.makingPrefabs;
@@ -94,20 +93,14 @@ namespace UnityEngine {
 		public void SendMessage(string methodName, object value) { Send(methodName, value, true, SendMessageOptions.RequireReceiver, 0); }
 		public void SendMessage(string methodName, SendMessageOptions options) { Send(methodName, null, false, options, 0); }
 		public void SendMessage(string methodName, object value, SendMessageOptions options) { Send(methodName, value, true, options, 0); }
-		public void SendMessageUpwards(string methodName) { Send(methodName, null, false, SendMessageOptions.RequireReceiver, -1); }
 		public void SendMessageUpwards(string methodName, object value) { Send(methodName, value, true, SendMessageOptions.RequireReceiver, -1); }
-		public void SendMessageUpwards(string methodName, SendMessageOptions options) { Send(methodName, null, false, options, -1); }
 		public void SendMessageUpwards(string methodName, object value, SendMessageOptions options) { Send(methodName, value, true, options, -1); }
-		public void BroadcastMessage(string methodName) { Send(methodName, null, false, SendMessageOptions.RequireReceiver, 1); }
-		public void BroadcastMessage(string methodName, object value) { Send(methodName, value, true, SendMessageOptions.RequireReceiver, 1); }
-		public void BroadcastMessage(string methodName, object value, SendMessageOptions options) { Send(methodName, value, true, options, 1); }
 
 		void Send(string methodName, object value, bool hasValue, SendMessageOptions options, int direction) {
 			object[] args = hasValue ? new[] { value } : new object[0];
 			bool received = false;
 			var targets = new List<GameObject> { this };
 			if (direction < 0) for (Transform t = transform.parent; t != null; t = t.parent) targets.Add(t.gameObject);
-			if (direction > 0) foreach (Transform t in GetComponentsInChildren<Transform>(true)) if (t.gameObject != this) targets.Add(t.gameObject);
 			foreach (GameObject go in targets) received |= Messages.Send(go, methodName, args);
 			if (!received && options == SendMessageOptions.RequireReceiver)
 				Debug.LogError("SendMessage " + methodName + " has no receiver!");
@@ -129,10 +122,6 @@ namespace UnityEngine {
 		}
 		public static GameObject[] FindGameObjectsWithTag(string tag) {
 			return all.FindAll(go => Live(go) && go.tag == tag).ToArray();
-		}
-		public static GameObject FindWithTag(string tag) {
-			GameObject[] found = FindGameObjectsWithTag(tag);
-			return found.Length > 0 ? found[0] : null;
 		}
 		internal static GameObject FindPrefab(string name) {
 			foreach (GameObject go in all) if (go.isPrefab && go.transform.parent == null && go.name == name) return go;

@@ -8,12 +8,11 @@ namespace UnityEngine
 		public const float PI = (float)Math.PI;
 		public const float Rad2Deg = 180f / PI;
 		public const float Deg2Rad = PI / 180f;
-		public const float Infinity = float.PositiveInfinity;
+		// How close two values must be to count as the same, for the stand-in's own comparisons.
+		internal const float Tolerance = 1e-5f;
 
 		public static float Abs(float f) { return Math.Abs(f); }
-		public static int Abs(int i) { return Math.Abs(i); }
 		public static float Sin(float f) { return (float)Math.Sin(f); }
-		public static float Cos(float f) { return (float)Math.Cos(f); }
 		public static float Atan2(float y, float x) { return (float)Math.Atan2(y, x); }
 		public static float Sqrt(float f) { return (float)Math.Sqrt(f); }
 		public static float Sign(float f) { return f >= 0f ? 1f : -1f; }
@@ -25,10 +24,16 @@ namespace UnityEngine
 		public static int Clamp(int v, int min, int max) { return v < min ? min : v > max ? max : v; }
 		public static float Clamp01(float v) { return Clamp(v, 0f, 1f); }
 		public static float Lerp(float a, float b, float t) { return a + (b - a) * Clamp01(t); }
-		public static float Repeat(float t, float length) { return Clamp(t - (float)Math.Floor(t / length) * length, 0f, length); }
+		public static float Repeat(float t, float length)
+		{
+			float r = t % length;
+			return r < 0f ? r + length : r;
+		}
 		public static float MoveTowards(float current, float target, float maxDelta)
 		{
-			return Abs(target - current) <= maxDelta ? target : current + Sign(target - current) * maxDelta;
+			if (current < target)
+				return Min(current + maxDelta, target);
+			return Max(current - maxDelta, target);
 		}
 	}
 }

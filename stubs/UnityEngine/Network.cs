@@ -8,9 +8,8 @@ using System.Reflection;
 
 namespace UnityEngine {
 	public enum NetworkPeerType { Disconnected, Server, Client, Connecting }
-	public enum RPCMode { Server, Others, All, OthersBuffered, AllBuffered }
+	public enum RPCMode { Server, Others, All, AllBuffered }
 	public enum NetworkConnectionError { NoError, CreateSocketOrThreadFailure, ConnectionFailed }
-	public enum NetworkDisconnection { LostConnection, Disconnected }
 
 	public static class Network {
 		internal const int idsPerPlayer = 100000;
@@ -44,7 +43,6 @@ namespace UnityEngine {
 		// The machine's monotonic clock, as the engine's network time is: it is not near zero when a server starts.
 		static double Clock() { return System.Diagnostics.Stopwatch.GetTimestamp() / (double)System.Diagnostics.Stopwatch.Frequency; }
 		public static bool isServer { get { return peerType == NetworkPeerType.Server; } }
-		public static bool isClient { get { return peerType == NetworkPeerType.Client; } }
 
 		public static NetworkConnectionError InitializeServer(int connections, int listenPort, bool useNat) {
 			try {
@@ -73,7 +71,6 @@ namespace UnityEngine {
 			} catch (SocketException e) {
 				Debug.LogError("Cannot connect to " + ip + ":" + remotePort + ": " + e.Message);
 				socket.Close();
-				FrameLoop.Broadcast("OnFailedToConnect", NetworkConnectionError.ConnectionFailed);
 				return NetworkConnectionError.ConnectionFailed;
 			}
 			socket.NoDelay = true;
@@ -153,7 +150,7 @@ namespace UnityEngine {
 				Route(frame, null, Rpc, mode, me, new[] { view.viewID.id });
 			}
 			if (mode == RPCMode.All || mode == RPCMode.AllBuffered || (mode == RPCMode.Server && (!online || isServer)))
-				Invoke(view, name, args, new NetworkMessageInfo { sender = player, timestamp = time, networkView = view });
+				Invoke(view, name, args, new NetworkMessageInfo { timestamp = time });
 		}
 
 		// A client sends what it makes to the server; the server relays it to the other clients and
@@ -166,7 +163,7 @@ namespace UnityEngine {
 			if (peerType != NetworkPeerType.Server) return;
 			if (type != RemoveRpcs && !(type == Rpc && mode == RPCMode.Server))
 				foreach (Peer p in peers) if (p != from) Write(p, frame);
-			if (type == Inst || (type == Rpc && (mode == RPCMode.AllBuffered || mode == RPCMode.OthersBuffered)))
+			if (type == Inst || (type == Rpc && mode == RPCMode.AllBuffered))
 				buffer.Add(new Buffered { frame = frame, inst = type == Inst, ids = ids, sender = sender });
 		}
 
@@ -232,12 +229,8 @@ namespace UnityEngine {
 			peers.Remove(p);
 			if (peerType == NetworkPeerType.Server) {
 				FrameLoop.Broadcast("OnPlayerDisconnected", new NetworkPlayer(p.player));
-			} else if (peerType == NetworkPeerType.Connecting) {
-				peerType = NetworkPeerType.Disconnected;
-				FrameLoop.Broadcast("OnFailedToConnect", NetworkConnectionError.ConnectionFailed);
 			} else {
 				peerType = NetworkPeerType.Disconnected;
-				FrameLoop.Broadcast("OnDisconnectedFromServer", p.lost ? NetworkDisconnection.LostConnection : NetworkDisconnection.Disconnected);
 			}
 		}
 
@@ -278,7 +271,7 @@ namespace UnityEngine {
 				for (int i = 0; i < args.Length; i++) args[i] = ReadArg(r);
 				Route(frame, from, type, mode, sender, new[] { id });
 				NetworkView view = FindView(id);
-				if (view) Invoke(view, name, args, new NetworkMessageInfo { sender = new NetworkPlayer(sender), timestamp = timestamp, networkView = view });
+				if (view) Invoke(view, name, args, new NetworkMessageInfo { timestamp = timestamp });
 				break;
 			}
 			case State: {
@@ -288,7 +281,7 @@ namespace UnityEngine {
 				Route(frame, from, type, RPCMode.Others, sender, null);
 				NetworkView view = FindView(id);
 				if (view) Messages.Send(view.gameObject, "OnSerializeNetworkView", new BitStream(data),
-					new NetworkMessageInfo { sender = new NetworkPlayer(sender), timestamp = timestamp, networkView = view });
+					new NetworkMessageInfo { timestamp = timestamp });
 				break;
 			}
 			case Kill: {
@@ -358,7 +351,7 @@ namespace UnityEngine {
 				if (!view || !view.isMine) continue;
 				var stream = new BitStream();
 				double now = time;
-				Messages.Send(view.gameObject, "OnSerializeNetworkView", stream, new NetworkMessageInfo { sender = player, timestamp = now, networkView = view });
+				Messages.Send(view.gameObject, "OnSerializeNetworkView", stream, new NetworkMessageInfo { timestamp = now });
 				byte[] data = stream.ToArray();
 				if (data.Length == 0) continue;
 				Route(Frame(State, w => { w.Write(id); w.Write(me); w.Write(now); w.Write(data.Length); w.Write(data); }), null, State, RPCMode.Others, me, null);

@@ -3,13 +3,10 @@ namespace UnityEngine {
 	public struct NetworkViewID {
 		internal int id;
 		internal NetworkViewID(int id) { this.id = id; }
-		public static NetworkViewID unassigned { get { return new NetworkViewID(0); } }
 		public NetworkPlayer owner { get { return new NetworkPlayer(id / Network.idsPerPlayer); } }
 		public static bool operator ==(NetworkViewID a, NetworkViewID b) { return a.id == b.id; }
 		public static bool operator !=(NetworkViewID a, NetworkViewID b) { return a.id != b.id; }
 		public override bool Equals(object o) { return o is NetworkViewID && ((NetworkViewID)o).id == id; }
-		public override int GetHashCode() { return id; }
-		public override string ToString() { return "ViewID " + id; }
 	}
 
 	public struct NetworkPlayer {
@@ -18,13 +15,9 @@ namespace UnityEngine {
 		public static bool operator ==(NetworkPlayer a, NetworkPlayer b) { return a.index == b.index; }
 		public static bool operator !=(NetworkPlayer a, NetworkPlayer b) { return a.index != b.index; }
 		public override bool Equals(object o) { return o is NetworkPlayer && ((NetworkPlayer)o).index == index; }
-		public override int GetHashCode() { return index; }
-		public override string ToString() { return index.ToString(); }
 	}
 
 	public struct NetworkMessageInfo {
 		public double timestamp;
-		public NetworkPlayer sender;
-		public NetworkView networkView;
 	}
 }

@@ -18,12 +18,8 @@ namespace UnityEngine
 			colors = new Dictionary<string, Color>(source.colors);
 		}
 
-		public Color color { get { return GetColor("_Color"); } set { SetColor("_Color", value); } }
-
 		public void SetFloat(string property, float value) { floats[property] = value; }
-		public float GetFloat(string property) { float v; return floats.TryGetValue(property, out v) ? v : 0f; }
 		public void SetColor(string property, Color value) { colors[property] = value; }
-		public Color GetColor(string property) { Color v; return colors.TryGetValue(property, out v) ? v : Color.white; }
 	}
 
 	public class Renderer : Component
@@ -33,7 +29,6 @@ namespace UnityEngine
 
 		public Material sharedMaterial
 		{
-			get { return sharedMaterials.Length > 0 ? sharedMaterials[0] : null; }
 			set { if (sharedMaterials.Length == 0) sharedMaterials = new Material[1]; sharedMaterials[0] = value; }
 		}
 
@@ -106,6 +101,5 @@ namespace UnityEngine
 	public class TextMesh : Component
 	{
 		public string text = "";
-		public Color color = Color.white;
 	}
 }

@@ -26,14 +26,8 @@ namespace UnityEngine {
 			parentField = value == null ? null : value;
 			if ((object)parentField != null) parentField.children.Add(this);
 		}
-		public Transform root { get { return parent == null ? this : parent.root; } }
 		public int childCount { get { return children.Count; } }
-		public Transform GetChild(int index) { return children[index]; }
 		public IEnumerator GetEnumerator() { return children.ToArray().GetEnumerator(); }
-		public Transform Find(string name) {
-			foreach (Transform child in children) if (child.name == name) return child;
-			return null;
-		}
 
 		public Vector3 position {
 			get { return parent == null ? localPosition : parent.TransformPoint(localPosition); }
@@ -44,10 +38,8 @@ namespace UnityEngine {
 			set { localRotation = parent == null ? value : Quaternion.Inverse(parent.rotation) * value; }
 		}
 		public Vector3 lossyScale { get { return parent == null ? localScale : Vector3.Scale(parent.lossyScale, localScale); } }
-		public Vector3 eulerAngles { get { return rotation.eulerAngles; } set { rotation = Quaternion.Euler(value); } }
-		public Vector3 forward { get { return rotation * Vector3.forward; } set { rotation = Quaternion.LookRotation(value); } }
+		public Vector3 forward { get { return rotation * Vector3.forward; } }
 		public Vector3 right { get { return rotation * Vector3.right; } }
-		public Vector3 up { get { return rotation * Vector3.up; } }
 
 		public Vector3 TransformPoint(Vector3 point) {
 			Vector3 p = localPosition + localRotation * Vector3.Scale(localScale, point);
@@ -58,9 +50,7 @@ namespace UnityEngine {
 			Vector3 p = Quaternion.Inverse(localRotation) * (point - localPosition);
 			return new Vector3(p.x / localScale.x, p.y / localScale.y, p.z / localScale.z);
 		}
-		public Vector3 TransformDirection(Vector3 direction) { return rotation * direction; }
 		public Vector3 TransformDirection(float x, float y, float z) { return rotation * new Vector3(x, y, z); }
-		public Vector3 InverseTransformDirection(Vector3 direction) { return Quaternion.Inverse(rotation) * direction; }
 		public void RotateAroundLocal(Vector3 axis, float angle) {
 			localRotation = localRotation * Quaternion.AngleAxis(angle * Mathf.Rad2Deg, axis);
 		}
