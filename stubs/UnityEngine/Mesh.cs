@@ -13,7 +13,6 @@ namespace UnityEngine
 		// Read directly by the physics stand-in (no copies).
 		internal Vector3[] verts = new Vector3[0];
 		internal int[][] subs = { new int[0] };
-		Vector3[] norms = new Vector3[0];
 		Vector2[] uvs = new Vector2[0];
 		Color[] cols = new Color[0];
 
@@ -54,7 +53,6 @@ namespace UnityEngine
 		public void Clear()
 		{
 			verts = new Vector3[0];
-			norms = new Vector3[0];
 			uvs = new Vector2[0];
 			cols = new Color[0];
 			subs = new int[][] { new int[0] };
@@ -77,27 +75,14 @@ namespace UnityEngine
 			bounds = new Bounds((lo + hi) * 0.5f, hi - lo);
 		}
 
-		// Each vertex gets the normalised sum of the normals of the faces that use it (clockwise front faces).
-		public void RecalculateNormals()
-		{
-			norms = new Vector3[verts.Length];
-			foreach (int[] s in subs)
-				for (int i = 0; i + 2 < s.Length; i += 3)
-				{
-					Vector3 n = Vector3.Cross(verts[s[i + 1]] - verts[s[i]], verts[s[i + 2]] - verts[s[i]]);
-					norms[s[i]] += n;
-					norms[s[i + 1]] += n;
-					norms[s[i + 2]] += n;
-				}
-			for (int i = 0; i < norms.Length; i++)
-				norms[i] = norms[i].normalized;
-		}
+		// Normals only light the mesh, and the stand-in draws nothing.
+		public void RecalculateNormals() { }
 
 		internal Mesh Copy()
 		{
 			Mesh m = new Mesh();
 			m.name = name + " Instance";
-			m.verts = verts; m.norms = norms; m.uvs = uvs; m.cols = cols;
+			m.verts = verts; m.uvs = uvs; m.cols = cols;
 			m.subs = (int[][])subs.Clone();
 			m.bounds = bounds;
 			return m;
