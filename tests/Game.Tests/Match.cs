@@ -48,33 +48,50 @@ public class Match {
 		Assert.False(MenuHandler.Instance.SpawnMenu.activeSelf);
 	}
 
+	// In team deathmatch, with the killer on the blue team.
 	[Fact]
 	public void DeathIsReportedOnceAndScored() {
-		PlayerController p = H.Spawn();
+		H.Host();
+		MenuHandler.Instance.gameMode = MultiplayerGameMode.TeamDeathmatch;
 		GameNode node = GameNode.LocalInstance, killer = H.Remote<GameNode>(MenuHandler.Instance.gameNodePrefab);
+		H.Click("StartMatch");
+		H.Click("Reclone");
+		H.Step();
+		PlayerController p = node.currentPlayer;
 		killer.playerName = "Bob";
+		killer.currentTeam = Team.Blue;
 		H.Step();
 		for (int i = 0; i < 3; i++) p.TakeHit(Vector3.zero, Vector3.forward, 0.6f, 0, killer.networkView.viewID, (int)WeaponType.SAW);
 		H.Step();
 		Assert.Equal(1, node.deaths);
 		Assert.Equal(-1, node.score);
 		Assert.Single(node.Messages, m => m.message == "Bob killed Player with SAW");
-		node.AddKill(Vector3.zero, node.networkView.viewID);
-		node.AddKill(Vector3.zero, node.networkView.viewID);
 		Input.SetKey(KeyCode.Tab, true);
-		H.Step(2);
-		Assert.Equal(1, node.score);
-		Assert.Equal(2, KillStreak.count);
+		for (int i = 0; i < 3; i++) {
+			node.AddKill(Vector3.zero, node.networkView.viewID);
+			H.Step();
+		}
+		H.Step();
+		Assert.Equal(2, node.score);
+		Assert.Equal(3, KillStreak.count);
 		Assert.True(H.Shown("You have taken the lead!"));
-		Assert.True(H.Shown("Player                   2      1     1"));
+		Assert.True(H.Shown("Player                   3      1     2"));
+		Assert.True(H.Shown("Red 3  Blue 1"));
 		Input.SetKey(KeyCode.Tab, false);
 		H.Step();
-		Assert.False(H.Shown("Player                   2"));
+		Assert.False(H.Shown("Player                   3"));
+		// Bob's peer counts his kills and tells the server.
+		killer.kills = 4;
+		H.Step();
+		H.Call(GameNode.Server, "NotifyLeadChanges");
+		H.Step();
+		Assert.True(H.Shown("You have lost the lead!"));
 	}
 
 	[Fact]
-	public void TimeLimitEndsMatchAndSecondMatchRuns() {
+	public void TimeLimitEndsMatchThenScoreLimitEndsSecond() {
 		H.Host();
+		GameNode remote = H.Remote<GameNode>(MenuHandler.Instance.gameNodePrefab);
 		MenuHandler.Instance.timeLimit = 1;
 		H.Click("StartMatch");
 		H.Step(55);
@@ -87,11 +104,17 @@ public class Match {
 		Assert.Equal(GameNode.GAMESTATE_LOBBY, node.gameState);
 		Assert.True(MenuHandler.Instance.multiplayerLobby.activeSelf);
 		MenuHandler.Instance.timeLimit = 300;
+		MenuHandler.Instance.scoreLimit = 1;
 		H.Click("StartMatch");
 		H.Click("Reclone");
 		H.Step(2);
 		Assert.Equal(GameNode.GAMESTATE_GAME, node.gameState);
 		Assert.False(node.currentPlayer.isDead);
+		node.AddKill(Vector3.zero, node.networkView.viewID);
+		H.Step(2);
+		Assert.Contains(node.Messages, m => m.message == "Player hit the score limit!");
+		Assert.Equal(GameNode.GAMESTATE_POSTGAME, node.gameState);
+		Assert.Equal(GameNode.GAMESTATE_POSTGAME, remote.gameState);
 	}
 
 	[Fact]

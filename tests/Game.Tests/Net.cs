@@ -59,7 +59,7 @@ public class Net {
 			Assert.True(Peer.Until(() => level.childCount == 144));
 			GameNode node = GameNode.LocalInstance;
 			Assert.Equal(2, GameObject.FindGameObjectsWithTag("GameNode").Length);
-			Assert.True(GameNode.Server.isServer);
+			Assert.Equal("Other", GameNode.Server.playerName);
 			Assert.NotEqual(node, GameNode.Server);
 			Assert.Contains(node.Messages, m => m.message == "Tester joined the game");
 			Assert.True(Peer.Until(() => server.Said("Tester joined the game")));

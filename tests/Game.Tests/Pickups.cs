@@ -48,11 +48,15 @@ public class Pickups {
 		Random.seed = 5;
 		H.Click("StartMatch");
 		var drops = new int[12];
-		for (int i = 0; i < 400; i++) {
-			foreach (ObjectPool pool in WeaponManager.Instance.collectibleWeaponPools)
-				foreach (ObjectPoolItem item in pool.GetComponentsInChildren<ObjectPoolItem>()) item.Deactivate();
-			H.Step();
-			for (int t = 0; t < 12; t++) drops[t] += Live((WeaponType)t).Length;
+		try {
+			for (int i = 0; i < 400; i++) {
+				foreach (ObjectPool pool in WeaponManager.Instance.collectibleWeaponPools)
+					foreach (ObjectPoolItem item in pool.GetComponentsInChildren<ObjectPoolItem>()) item.Deactivate();
+				H.Step();
+				for (int t = 0; t < 12; t++) drops[t] += Live((WeaponType)t).Length;
+			}
+		} finally {
+			Random.seed = System.Environment.TickCount;
 		}
 		Assert.Equal(0, drops[(int)WeaponType.FlameThrower]);
 		Assert.Equal(drops[(int)WeaponType.Shotgun] + drops[(int)WeaponType.SAW], drops.Sum());

@@ -27,6 +27,11 @@ public class Stats {
 		});
 	}
 
+	static byte[] Within(Task<byte[]> report) {
+		Assert.True(report.Wait(10000), "no report reached the server");
+		return report.Result;
+	}
+
 	static byte[] Id(byte code, long id) {
 		var b = new byte[9];
 		b[0] = code;
@@ -45,7 +50,7 @@ public class Stats {
 		node.currentPlayer.TakeHit(Vector3.zero, Vector3.up, 1, 0, node.networkView.viewID, (int)WeaponType.Pistol);
 		Task<byte[]> report = Serve(Id(2, 0x0102030405060708));
 		H.Click("Leave");
-		byte[] r = report.Result;
+		byte[] r = Within(report);
 		server.Stop();
 		Assert.Equal(new byte[] { 16, 6, 1, 1, 1, 0, 1, 0, 0, 0, 0, 0, 0, 1 }, r[..14]);
 		Assert.Equal(new byte[] { 0 }, r[18..]);
@@ -59,12 +64,12 @@ public class Stats {
 		Task<byte[]> report = Serve(Id(2, 300));
 		WeaponDataTracking.OnSessionStart();
 		WeaponDataTracking.OnSessionEnd();
-		Assert.Equal(new byte[] { 16, 6, 1, 1, 1, 0, 0 }, report.Result);
+		Assert.Equal(new byte[] { 16, 6, 1, 1, 1, 0, 0 }, Within(report));
 		report = Serve(3);
 		WeaponDataTracking.OnSessionStart();
 		WeaponDataTracking.OnKill(WeaponType.SAW);
 		WeaponDataTracking.OnSessionEnd();
-		Assert.Equal(new byte[] { 16, 6, 1, 1, 1, 1, 0, 0, 0, 0, 0, 0, 1, 44, 1, 3, 0, 0, 0, 1, 0, 0, 0, 0, 0, 0, 0 }, report.Result);
+		Assert.Equal(new byte[] { 16, 6, 1, 1, 1, 1, 0, 0, 0, 0, 0, 0, 1, 44, 1, 3, 0, 0, 0, 1, 0, 0, 0, 0, 0, 0, 0 }, Within(report));
 		Assert.False(MiniAccount.Active);
 		WeaponDataTracking.OnSessionStart();
 		WeaponDataTracking.OnSessionEnd();
@@ -82,6 +87,6 @@ public class Stats {
 		WeaponDataTracking.OnSessionStart();
 		WeaponDataTracking.OnSessionEnd();
 		server.Stop();
-		Assert.Equal(new byte[] { 16, 6, 1, 1, 1, 1, 0, 0, 0, 0, 0, 0, 1, 2, 0 }, report.Result);
+		Assert.Equal(new byte[] { 16, 6, 1, 1, 1, 1, 0, 0, 0, 0, 0, 0, 1, 2, 0 }, Within(report));
 	}
 }
