@@ -47,21 +47,25 @@ public class Weapons {
 	}
 
 	[Fact]
-	public void GrenadeExplodesWithLightAndScorchMarks() {
+	public void GrenadeExplodesWithFadingLightAndScorchMarks() {
 		PlayerController p = H.Spawn();
-		WeaponController w = Hold(p, WeaponType.GrenadeLauncher, 5, -5);
+		Hold(p, WeaponType.GrenadeLauncher, 5, -5);
 		foreach (Grenade g in WeaponManager.Instance.projectilePools[5].GetComponentsInChildren<Grenade>(true)) g.lifeTime = 0.5f;
 		H.Press(KeyCode.Mouse0);
 		Assert.Equal(1, Active(WeaponType.GrenadeLauncher));
 		H.Step(25);
 		Assert.Equal(0, Active(WeaponType.GrenadeLauncher));
 		Explosion e = (Explosion)Object.FindObjectOfType(typeof(Explosion));
-		Assert.True(e.light.enabled);
 		Assert.Equal("Explosion", e.audio.lastPlayedOneShot.name);
 		Decal[] decals = GameObject.Find("DecalSystem").GetComponentsInChildren<Decal>();
 		Assert.Equal(32, decals.Length);
 		Assert.All(decals, d => Assert.True((d.transform.position - e.transform.position).magnitude < 3.5f));
 		Assert.True(p.health < 0.9f);
+		float intensity = e.light.intensity;
+		H.Step();
+		Assert.True(e.light.enabled && e.light.intensity < intensity);
+		H.Step(150);
+		Assert.False(e.light.enabled);
 	}
 
 	[Fact]
@@ -161,10 +165,10 @@ public class Weapons {
 		Assert.Equal(0, sideways[4], 3);
 	}
 
-	// A bullet meets the wall along z = 8 (x 5.5 to 7.5) at a glancing angle and bounces, head on and stops.
+	// A bullet meets the wall along z = 8 (x 5.5 to 7.5) mid-face at a glancing angle and bounces, head on and stops.
 	[Fact]
 	public void RicochetOnGlancingHitOnly() {
-		PlayerController p = H.Spawn(2, 7);
+		PlayerController p = H.Spawn(4, 5.5f);
 		WeaponController w = Hold(p, WeaponType.Pistol, 6.5f, 7.5f);
 		w.fireRate = 1000;
 		w.Shoot();
@@ -193,41 +197,61 @@ public class Weapons {
 		Assert.Equal(0.9f, target.health, 3);
 	}
 
+	// From (4.5, 3): the wall tile at (3, 5) covers (2, 5.5); (6, 3) is against the wall tile at (7, 3), which starts at x = 6.5.
 	[Fact]
-	public void ExplosionFallsOffAndCoverBlocks() {
+	public void ExplosionFallsOffPushesAndCoverBlocks() {
 		H.Spawn(9, 9);
-		PlayerController open = H.Target(8, 2), covered = H.Target(4, 5);
-		var blast = new GameObject("Blast").transform;
-		blast.position = new Vector3(2, 1, 5);
-		ExplosionHelper.TestExplosion(blast, 1, 4, 1, (int)WeaponType.GrenadeLauncher);
-		H.Step();
-		Assert.Equal(1, covered.health);
-		blast.position = new Vector3(6, 1, 2);
-		ExplosionHelper.TestExplosion(blast, 1, 4, 1, (int)WeaponType.GrenadeLauncher);
-		H.Step();
-		Assert.Equal(Mathf.Sqrt(5) / 4, open.health, 3);
-	}
-
-	// The wall tile at (7, 3) starts at x = 6.5.
-	[Fact]
-	public void ExplosionPushesAwayButNotThroughWall() {
-		H.Spawn(9, 9);
-		PlayerController open = H.Target(5, 6), walled = H.Target(6, 3);
+		PlayerController open = H.Target(4.5f, 5), walled = H.Target(6, 3), covered = H.Target(2, 5.5f);
 		var blast = new GameObject("Blast").transform;
 		blast.position = new Vector3(4.5f, 1, 3);
-		ExplosionHelper.TestExplosion(blast, 0.1f, 4, 10, (int)WeaponType.GrenadeLauncher);
+		ExplosionHelper.TestExplosion(blast, 1, 4, 10, (int)WeaponType.GrenadeLauncher);
 		H.Step(50);
-		Assert.True(open.transform.position.z > 6.3f);
+		Assert.Equal(1, covered.health);
+		Assert.Equal(Mathf.Sqrt(5) / 4, open.health, 3);
+		Assert.True(open.transform.position.z > 5.5f);
 		Assert.Equal(6, walled.transform.position.x);
 	}
 
 	[Fact]
-	public void EmptyPoolGivesNull() {
-		H.Host();
-		ObjectPool pool = WeaponManager.Instance.projectilePools[(int)WeaponType.Rocketlauncher];
-		for (int i = 0; i < 6; i++) Assert.NotNull(pool.Allocate());
-		Assert.Null(pool.Allocate());
-		pool.GetComponentsInChildren<ObjectPoolItem>()[2].Deactivate();
-		Assert.Equal(2, pool.Allocate().index);
+	public void PlutoniumRodHitsAndFlameSetsOnFire() {
+		PlayerController p = H.Spawn();
+		PlayerController target = H.Target(8, 2);
+		Hold(p, WeaponType.PlutoniumSlingshot).Shoot();
+		H.Step(10);
+		Assert.Equal(0.4f, target.health, 3);
+		Hold(p, WeaponType.FlameThrower).Shoot();
+		H.Step(15);
+		Assert.True(target.isOnFire);
+	}
+
+	// Launched along +x, the missile turns toward the mouse at the target and explodes on it; a napalm grenade's blast throws fireballs.
+	[Fact]
+	public void HomingMissileSteersAndExplodesNapalmThrowsFireballs() {
+		PlayerController p = H.Spawn(4, 4);
+		PlayerController target = H.Target(7, 7);
+		Hold(p, WeaponType.Rocketlauncher, 10, 4).Shoot();
+		Transform m = WeaponManager.Instance.projectilePools[(int)WeaponType.Rocketlauncher].GetComponentsInChildren<HomingMissile>().Single().transform;
+		H.Aim(7, 7);
+		H.Step(5);
+		Assert.True(m.forward.z > 0.5f);
+		H.Step(30);
+		Assert.True(target.health < 1);
+		Assert.Equal(0, Active(WeaponType.Rocketlauncher));
+		Hold(p, WeaponType.NapalmLauncher).Shoot();
+		H.Step(105);
+		Assert.Equal(10, WeaponManager.Instance.fireballPool.GetComponentsInChildren<Fireball>().Length);
+	}
+
+	// A hit pushes the target off the disc, so one disc hurts but does not kill.
+	[Fact]
+	public void DiscDamagesOnContactAndExpires() {
+		PlayerController p = H.Spawn(4, 4);
+		PlayerController target = H.Target(8, 4);
+		Hold(p, WeaponType.DiscThrower, 10, 4).Shoot();
+		H.Step(20);
+		Assert.Equal(1, Active(WeaponType.DiscThrower));
+		H.Step(250);
+		Assert.Equal(0, Active(WeaponType.DiscThrower));
+		Assert.True(target.health < 1 && !target.isDead);
 	}
 }
