@@ -16,6 +16,8 @@ public class eBola : MonoBehaviour
 	
 	public float delay = 1;
 	
+	float startLifeTime, startDelay;
+	
 	bool isSecondLaunced;
 	
 	public float startSpeed = 10;
@@ -34,6 +36,8 @@ public class eBola : MonoBehaviour
 		
 		// Speed is read from the weapon table, overriding the inspector value.
 		startSpeed = WeaponManager.Instance.weapons[(int)WeaponType.eBola].bulletSpeed;
+		startLifeTime = lifeTime;
+		startDelay = delay;
 		
         poolItem = GetComponent<ObjectPoolItem>();
         poolItem.OnAddedToPool += OnAddedToPool;
@@ -43,6 +47,8 @@ public class eBola : MonoBehaviour
 
     void OnAllocatedFromPool()
     {
+        lifeTime = startLifeTime;
+        delay = startDelay;
         bolt.SetState(true);
     }
 
@@ -151,7 +157,7 @@ public class eBola : MonoBehaviour
                 }
             }
 
-            // lifeTime and delay are counted down in place and never reset on allocation.
+            // lifeTime and delay are counted down in place and restored on allocation.
             lifeTime -= Time.deltaTime;
 
             if (lifeTime <= 0)

@@ -153,6 +153,19 @@ public class Weapons {
 	}
 
 	[Fact]
+	public void EbolaFiresAgainAfterFirstBoltEnds() {
+		PlayerController p = H.Spawn(2, 2);
+		WeaponController w = Hold(p, WeaponType.eBola);
+		H.Press(KeyCode.Mouse0);
+		H.Step(260);
+		Assert.Equal(0, Active(WeaponType.eBola));
+		H.Press(KeyCode.Mouse0);
+		H.Step(10);
+		eBola bolt = WeaponManager.Instance.projectilePools[(int)WeaponType.eBola].GetComponentsInChildren<eBola>().Single();
+		Assert.True(bolt.nodes[0].transform.position.x > w.bulletSpawnPoint.position.x + 1);
+	}
+
+	[Fact]
 	public void ShotgunFiresNineSpreadPellets() {
 		PlayerController p = H.Spawn();
 		WeaponController w = Hold(p, WeaponType.Shotgun);
