@@ -96,7 +96,8 @@ public class Bullet : MonoBehaviour
 
         // Attach a component that will destroy our game object if
         // we were to disconnect
-        gameObject.AddComponent<CleanUpOnDisconnect>();
+        if (!GetComponent<CleanUpOnDisconnect>())
+            gameObject.AddComponent<CleanUpOnDisconnect>();
         transform.position = pos;
     }
 
@@ -244,7 +245,6 @@ public class Bullet : MonoBehaviour
                     // Ignore ragdoll layers
                     if (h.collider.gameObject.layer == LayerMask.NameToLayer("Ragdoll"))
                     {
-                        foundHits = true;
                         continue;
                     }
 
@@ -309,7 +309,7 @@ public class Bullet : MonoBehaviour
                 // dividing by zero.
                 if(timeDelta > 0)
                 {
-                    hitTime = (0.1f - timeStamps[1])/(timeDelta);
+                    hitTime = (Time.time - timeStamps[0])/(timeDelta);
                     transform.position = origin + direction * Mathf.Lerp(lastOrigoDistance, origoDistance, hitTime);
                     transform.rotation = Quaternion.LookRotation(direction);
 

@@ -56,6 +56,7 @@ public class CollectibleWeapon : MonoBehaviour
 	
 	void OnAllocatedFromPool()
 	{
+		isDestroyed = false;
 	}
 
 	void Start()

@@ -53,8 +53,6 @@ public class Decal : MonoBehaviour {
 		mesh.RecalculateNormals();
 		
 		meshFilter = GetComponent< MeshFilter >();
-		// A random scale between 0.1 and 0.4 is picked once, on the first Start.
-		scale = Random.Range(0.1f, 0.4f);
 		UpdateMesh();
 	}
 	
@@ -75,8 +73,11 @@ public class Decal : MonoBehaviour {
 	/// Rebuilds the quad from cornerPoints. With scale 0.2 it is 0.2 by 0.2 units, all four corners
 	/// taking color.
 	/// </summary>
-	void UpdateMesh()
+	internal void UpdateMesh()
 	{
+		// Before Start there is no mesh yet; Start builds it.
+		if (mesh == null)
+			return;
 		Vector3[] vertices = new Vector3[4];
 		for (int i = 0; i < vertices.Length; i++)
 		{

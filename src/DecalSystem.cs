@@ -68,6 +68,7 @@ public class DecalSystem : MonoBehaviour {
 				}
 				break;
 			}
+			decal.UpdateMesh();
 		}
 	}
 }

@@ -67,9 +67,9 @@ public class DiscGunBlade : MonoBehaviour
             bladeRotation = Mathf.Repeat(bladeRotation + Time.deltaTime * spinningSpeed, 360.0f);
             bladeMesh.rotation = Quaternion.Euler(90.0f, bladeRotation, 0.0f);
 
+            noHitTimer -= Time.deltaTime;
             if (poolItem.isMine)
             {
-                noHitTimer -= Time.deltaTime;
                 lifeTimer -= Time.deltaTime;
                 if (lifeTimer <= 0.0f)
                 {

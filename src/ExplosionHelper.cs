@@ -24,8 +24,8 @@ public static class ExplosionHelper
 				// Check whether player is visible or not
 				Vector3 target = p.transform.position;
 
-				// Aim at a fixed height of 1 so the ray targets the body, not the feet.
-				target.y = 1.0f;
+				// Aim 1 above the player's position so the ray targets the body, not the feet.
+				target.y += 1.0f;
 
 				// Damage only if the first thing the ray hits is this player's collider; any cover
 				// blocks it.

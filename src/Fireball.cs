@@ -30,6 +30,7 @@ public class Fireball : MonoBehaviour
     private void OnAllocatedFromPool()
     {
         isDestroyed = false;
+        isAttached = false;
         rigidbody.isKinematic = false;
         collider.enabled = true;
 
@@ -96,7 +97,6 @@ public class Fireball : MonoBehaviour
                     if (attachedTransform)
                     {
                         transform.position = attachedTransform.position + localPosition;
-                        transform.position = attachedTransform.position;
 
                         // Check if the object we're attached to is a player
                         PlayerController pc = attachedTransform.collider.gameObject.GetComponent<PlayerController>();
@@ -128,8 +128,9 @@ public class Fireball : MonoBehaviour
             return;
 
         // Freezing the body keeps it still while attached; Update then follows attachedTransform.
-        localPosition = transform.position - data.contacts[0].point;
+        localPosition = transform.position - data.collider.transform.position;
         attachedTransform = data.collider.transform;
+        isAttached = true;
         collider.enabled = false;
         rigidbody.isKinematic = true;
     }

@@ -240,11 +240,12 @@ public class GameNode : MonoBehaviour {
 								}
 								
 								currentCamera = Random.Range(0, surveillanceCameras.Length);
-								surveillanceCameras[currentCamera].camera.enabled = true;								
+								if(surveillanceCameras.Length > 0)
+									surveillanceCameras[currentCamera].camera.enabled = true;								
 							}
 							
 							cameraChangeTimer += Time.deltaTime;
-							if(cameraChangeTimer >= cameraChangeTimeout) {
+							if(cameraChangeTimer >= cameraChangeTimeout && surveillanceCameras.Length > 0) {
 								surveillanceCameras[currentCamera].camera.enabled = false;
 								cameraChangeTimer = 0.0f;
 								currentCamera = Random.Range(0, surveillanceCameras.Length);
@@ -289,18 +290,19 @@ public class GameNode : MonoBehaviour {
 							
 							currentCamera = Random.Range(0, surveillanceCameras.Length);
 
-							if (surveillanceCameras[currentCamera] == null)
+							if (surveillanceCameras.Length > 0 && surveillanceCameras[currentCamera] == null)
 							{
 								surveillanceCameras = null;
 							}
-							else
+							else if (surveillanceCameras.Length > 0)
 							{
 								surveillanceCameras[currentCamera].camera.enabled = true;
 							}
 						}
 						
 						cameraChangeTimer += Time.deltaTime;
-						if(cameraChangeTimer >= cameraChangeTimeout) {				
+						if(cameraChangeTimer >= cameraChangeTimeout && surveillanceCameras.Length > 0) {				
+							surveillanceCameras[currentCamera].camera.enabled = false;
 							cameraChangeTimer = 0.0f;
 
 							currentCamera = Random.Range(0, surveillanceCameras.Length);
@@ -990,7 +992,8 @@ public class GameNode : MonoBehaviour {
 				
 				GameObject[] nodes = GameObject.FindGameObjectsWithTag("GameNode");
 				for(int i = 0; i < nodes.Length; i++) {
-					nodes[i].SendMessage("SetGameState", gameState);
+					if(nodes[i] != gameObject)
+						nodes[i].SendMessage("SetGameState", gameState);
 				}
 				
 			}

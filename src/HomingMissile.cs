@@ -76,7 +76,7 @@ public class HomingMissile : MonoBehaviour
 			
 			if (GameNode.LocalInstance.currentPlayer != null)
 			{
-				float cosAngle = Vector3.Dot(direction.normalized, transform.forward.normalized);
+				float cosAngle = Vector3.Dot(new Vector3(direction.x, 0, direction.y).normalized, transform.forward.normalized);
 				
 				// 1 - cos ranges 0..2; with controlSector 120 steering works while 1 - cos <
 				// 0.667, roughly within 70 degrees of the heading.

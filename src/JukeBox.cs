@@ -11,7 +11,9 @@ public class JukeBox : MonoBehaviour
     // Use this for initialization
     void Awake()
     {
-        // The latest instance becomes Instance and survives scene loads.
+        // The latest instance becomes Instance and survives scene loads; an older one is removed.
+        if (Instance)
+            Destroy(Instance.gameObject);
         Instance = this;
         GameObject.DontDestroyOnLoad(this);
 

@@ -15,7 +15,7 @@ public class LightningBoltMesh : MonoBehaviour
 	
 	void Start ()
 	{
-		indices = new int[] { 0, 1, 2, 1, 2, 3 };
+		indices = new int[] { 0, 1, 2, 2, 1, 3 };
 		vertices = new Vector3[4];
 		uvs = new Vector2[4];
 		meshFilter = GetComponent<MeshFilter> ();

@@ -43,12 +43,16 @@ public class PlutoniumRod : MonoBehaviour
         lifeTimeAfterHit = 5;
         attachedTransform = null;
 
-        // Removes any collider added by a previous hit so a reused rod flies without one until
-        // OnHit adds it.
+        // Removes any collider, joint and body added by a previous hit so a reused rod flies
+        // without them until OnHit adds them.
         if (collider)
         {
             Destroy(collider);
         }
+        if (GetComponent<FixedJoint>())
+            Destroy(GetComponent<FixedJoint>());
+        if (rigidbody)
+            Destroy(rigidbody);
 
         audio.Play();
     }

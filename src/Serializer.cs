@@ -34,11 +34,10 @@ public class Serializer<T> {
 		
 		XmlSerializer xmlSerializer = new XmlSerializer(typeof(T));
 		
-		FileStream fileStream = File.Open(path, FileMode.Open);
-		
-		T go = (T)xmlSerializer.Deserialize(fileStream);
-		fileStream.Close();
-
-		return go;
+		using (FileStream fileStream = File.Open(path, FileMode.Open))
+		{
+			T go = (T)xmlSerializer.Deserialize(fileStream);
+			return go;
+		}
 	}
 }

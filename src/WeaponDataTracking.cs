@@ -106,7 +106,8 @@ public class WeaponDataTracking
 		{
 			//store the time used for the previous weapon
 			WeaponData oldData = getData(oldWeapon);
-			oldData.time += elapsedTime - oldData.timerStart;
+			if (oldData.timerStart > 0)
+				oldData.time += elapsedTime - oldData.timerStart;
 			oldData.timerStart = 0;
 		}
 

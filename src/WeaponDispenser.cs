@@ -104,7 +104,7 @@ public class WeaponDispenser : MonoBehaviour {
 		int type = -1;
 		WeaponSpawn ws = weaponSpawnPoints[spawnPointIndex].GetComponent<WeaponSpawn>();
 		// An occupied spot makes this attempt do nothing, and the timer keeps running.
-		if (ws.currentWeapon == null || (ws.currentWeapon != null && !ws.currentWeapon.isActive))
+		if (weaponPool.Count > 0 && (ws.currentWeapon == null || (ws.currentWeapon != null && !ws.currentWeapon.isActive)))
 		{
 			type = weaponPool[UnityEngine.Random.Range(0, weaponPool.Count)];
 			// A drawn type that is disabled spends the attempt without dropping anything, though

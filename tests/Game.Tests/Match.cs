@@ -24,6 +24,7 @@ public class Match {
 		Assert.True(H.Shown("Experiment time limit is 2 minutes."));
 	}
 
+	// Then a death in a level left without surveillance cameras.
 	[Fact]
 	public void RecloneSpawnsAndRespawnsAfterDeath() {
 		H.Match();
@@ -46,6 +47,17 @@ public class Match {
 		Assert.False(p.isDead);
 		Assert.Equal(1, p.health);
 		Assert.False(MenuHandler.Instance.SpawnMenu.activeSelf);
+		Object.Destroy(GameObject.Find("Surveillance Camera"));
+		p.TakeHit(Vector3.zero, Vector3.forward, 1, 0, node.networkView.viewID, (int)WeaponType.Shotgun);
+		var log = new System.IO.StringWriter();
+		System.IO.TextWriter stdout = System.Console.Out;
+		System.Console.SetOut(log);
+		try {
+			H.Step(300);
+		} finally {
+			System.Console.SetOut(stdout);
+		}
+		Assert.DoesNotContain("ERROR", log.ToString());
 	}
 
 	// In team deathmatch, with the killer on the blue team.
@@ -133,6 +145,9 @@ public class Match {
 		Assert.Equal(3, played.Distinct().Count());
 		for (int i = 1; i < played.Count; i++) Assert.NotEqual(played[i - 1], played[i]);
 		Assert.Equal(0.25f, box.audio.volume);
+		Object.Instantiate(box.gameObject);
+		H.Step();
+		Assert.Single(Object.FindObjectsOfType(typeof(JukeBox)));
 		H.Click("HostGame", "7899");
 		H.Step(2);
 		Assert.Equal("Alice", GameNode.LocalInstance.playerName);

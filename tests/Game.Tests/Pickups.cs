@@ -15,6 +15,7 @@ public class Pickups {
 		MenuHandler.Instance.weaponSetName = name;
 	}
 
+	// A dropped pickup that expired comes back whole when dropped again.
 	[Fact]
 	public void DispenserDropsUnderCapAndPlayerTakesPickup() {
 		H.Host();
@@ -37,6 +38,13 @@ public class Pickups {
 		Assert.False(live[0].isActive);
 		Assert.Equal((int)WeaponType.SAW, p.weaponIDs[0]);
 		Assert.Equal((int)WeaponType.Pistol, p.weaponIDs[1]);
+		WeaponManager.Instance.weaponStayTime = 0.1f;
+		ObjectPoolItem dropped = WeaponManager.Instance.DropWeapon(WeaponType.Shotgun, new Vector3(5, 0, 5), Quaternion.identity, 10).GetComponent<ObjectPoolItem>();
+		H.Step(10);
+		Assert.False(dropped.isActive);
+		WeaponManager.Instance.DropWeapon(WeaponType.Shotgun, new Vector3(5, 0, 5), Quaternion.identity, 10);
+		H.Step(2);
+		Assert.True(dropped.isActive);
 	}
 
 	[Fact]

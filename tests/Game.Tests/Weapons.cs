@@ -26,10 +26,15 @@ public class Weapons {
 		}
 	}
 
+	// A ragdoll in the way does not hold the bullet back.
 	[Fact]
 	public void BulletHitsPlayerButNotShooterAndWall() {
 		PlayerController p = H.Spawn();
 		PlayerController target = H.Target(8, 2);
+		GameObject ragdoll = new GameObject("Ragdoll");
+		ragdoll.AddComponent<BoxCollider>();
+		ragdoll.layer = LayerMask.NameToLayer("Ragdoll");
+		ragdoll.transform.position = new Vector3(6.8f, 1, 2);
 		WeaponController w = Hold(p, WeaponType.Pistol);
 		w.fireRate = 100;
 		w.Shoot();
@@ -44,6 +49,7 @@ public class Weapons {
 		BulletHitController hit = Object.FindObjectsOfType(typeof(BulletHitController)).Cast<BulletHitController>().Single();
 		Assert.Equal(10.5f, hit.transform.position.x, 1);
 		Assert.Equal("Hit", hit.audio.lastPlayedOneShot.name);
+		Assert.Single(WeaponManager.Instance.projectilePools[0].GetComponentsInChildren<Bullet>(true)[0].gameObject.GetComponents<CleanUpOnDisconnect>());
 	}
 
 	[Fact]
@@ -66,8 +72,21 @@ public class Weapons {
 		Assert.True(e.light.enabled && e.light.intensity < intensity);
 		H.Step(150);
 		Assert.False(e.light.enabled);
+		DecalSystem system = GameObject.Find("DecalSystem").GetComponent<DecalSystem>();
+		float[] scales = { 0.3f, 0.2f };
+		Color[] colors = { Color.red, Color.white };
+		for (int i = 0; i < 2; i++) {
+			system.primaryColor = colors[i];
+			system.CreateDecal(Vector3.zero, Quaternion.identity, new Vector2(scales[i], scales[i]));
+			H.Step();
+			Mesh mesh = system.GetComponentsInChildren<Decal>().Single(d => d.transform.position == Vector3.zero).GetComponent<MeshFilter>().mesh;
+			Assert.Equal(scales[i], mesh.vertices[1].x * 2, 3);
+			Assert.Equal(colors[i], mesh.colors[0]);
+			H.Step(250);
+		}
 	}
 
+	// A fireball that lands on a moving platform rides on it.
 	[Fact]
 	public void FireballSetsPlayerOnFire() {
 		H.Spawn();
@@ -82,6 +101,15 @@ public class Weapons {
 		target.transform.position = new Vector3(8, 0, 5);
 		H.Step(10);
 		Assert.True(target.health < health);
+		GameObject platform = new GameObject("Platform");
+		platform.AddComponent<BoxCollider>();
+		platform.transform.position = new Vector3(3, 0.5f, 8);
+		Transform ball = WeaponManager.Instance.fireballPool.Allocate(new Vector3(3.2f, 1.5f, 8)).transform;
+		H.Step(30);
+		platform.transform.position += new Vector3(2, 0, 0);
+		H.Step();
+		Assert.Equal(5.2f, ball.position.x, 2);
+		Assert.True(ball.position.y > 1);
 	}
 
 	[Fact]
@@ -214,10 +242,12 @@ public class Weapons {
 	[Fact]
 	public void ExplosionFallsOffPushesAndCoverBlocks() {
 		H.Spawn(9, 9);
-		PlayerController open = H.Target(4.5f, 5), walled = H.Target(6, 3), covered = H.Target(2, 5.5f);
+		PlayerController open = H.Target(4.5f, 5), walled = H.Target(6, 3), covered = H.Target(2, 5.5f), raised = H.Target(4.5f, 1);
+		raised.transform.position = new Vector3(4.5f, 3, 1);
 		var blast = new GameObject("Blast").transform;
 		blast.position = new Vector3(4.5f, 1, 3);
 		ExplosionHelper.TestExplosion(blast, 1, 4, 10, (int)WeaponType.GrenadeLauncher);
+		Assert.True(raised.health < 1);
 		H.Step(50);
 		Assert.Equal(1, covered.health);
 		Assert.Equal(Mathf.Sqrt(5) / 4, open.health, 3);
@@ -232,12 +262,18 @@ public class Weapons {
 		Hold(p, WeaponType.PlutoniumSlingshot).Shoot();
 		H.Step(10);
 		Assert.Equal(0.4f, target.health, 3);
+		PlutoniumRod rod = WeaponManager.Instance.projectilePools[(int)WeaponType.PlutoniumSlingshot].GetComponentsInChildren<PlutoniumRod>(true)[0];
+		Assert.NotNull(rod.rigidbody);
 		Hold(p, WeaponType.FlameThrower).Shoot();
 		H.Step(15);
 		Assert.True(target.isOnFire);
+		Hold(p, WeaponType.PlutoniumSlingshot).Shoot();
+		H.Step();
+		Assert.True(rod.GetComponent<ObjectPoolItem>().isActive);
+		Assert.Null(rod.rigidbody);
 	}
 
-	// Launched along +x, the missile turns toward the mouse at the target and explodes on it; a napalm grenade's blast throws fireballs.
+	// Launched along +x, the missile turns toward the mouse at the target and explodes on it; a napalm grenade's blast throws fireballs; launched along +z, the missile turns right.
 	[Fact]
 	public void HomingMissileSteersAndExplodesNapalmThrowsFireballs() {
 		PlayerController p = H.Spawn(4, 4);
@@ -253,9 +289,13 @@ public class Weapons {
 		Hold(p, WeaponType.NapalmLauncher).Shoot();
 		H.Step(105);
 		Assert.Equal(10, WeaponManager.Instance.fireballPool.GetComponentsInChildren<Fireball>().Length);
+		Hold(p, WeaponType.Rocketlauncher, 4, 10).Shoot();
+		H.Aim(10, 7);
+		H.Step(5);
+		Assert.True(m.forward.x > 0.5f);
 	}
 
-	// A hit pushes the target off the disc, so one disc hurts but does not kill.
+	// A hit pushes the target off the disc, so one disc hurts but does not kill; another player's disc is heard hitting a wall.
 	[Fact]
 	public void DiscDamagesOnContactAndExpires() {
 		PlayerController p = H.Spawn(4, 4);
@@ -266,5 +306,11 @@ public class Weapons {
 		H.Step(250);
 		Assert.Equal(0, Active(WeaponType.DiscThrower));
 		Assert.True(target.health < 1 && !target.isDead);
+		ObjectPool remote = H.Remote<ObjectPool>(WeaponManager.Instance.projectilePoolPrefabs[(int)WeaponType.DiscThrower]);
+		H.Call(remote, "PoolAllocate", 0, new Vector3(7, 1.2f, 5));
+		DiscGunBlade copy = remote.GetComponentsInChildren<DiscGunBlade>().Single();
+		copy.rigidbody.velocity = new Vector3(0, 0, -5);
+		H.Step(30);
+		Assert.Equal("Disc hit", copy.audio.lastPlayedOneShot.name);
 	}
 }
