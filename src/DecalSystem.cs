@@ -46,7 +46,7 @@ public class DecalSystem : MonoBehaviour {
 			item.transform.position = position;
 			item.transform.rotation = rotation;
 			Decal decal = item.GetComponent< Decal >();
-			decal.scale = item.GetComponent< Decal >().scale = scale.x;
+			decal.scale = scale.x;
 			decal.lifetime = decalLifeTime;
 			decal.meshrenderer.material = material;
 			switch (colorMode)

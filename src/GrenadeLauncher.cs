@@ -19,7 +19,7 @@ public class GrenadeLauncher : MonoBehaviour
 	{
 		weapon = GetComponent<WeaponController>();
 		spawnForce = weapon.bulletSpeed;
-		((WeaponController)GetComponent<WeaponController>()).OnFiring += FiringEffect;
+		GetComponent<WeaponController>().OnFiring += FiringEffect;
 	}
 	
 	// Update is called once per frame

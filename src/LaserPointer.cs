@@ -29,7 +29,7 @@ public class LaserPointer : MonoBehaviour
         RaycastHit info;
         if (Physics.Raycast(transform.position, transform.forward, out info, maxRange))
         {
-            bool targeted = info.collider.gameObject.GetComponent<PlayerController>() ? true : false;
+            bool targeted = info.collider.gameObject.GetComponent<PlayerController>();
 
             // Lerp 25% toward the target colour each frame, so the colour change is smoothed over
             // a few frames.

@@ -14,7 +14,7 @@ public class SAW : MonoBehaviour
 	// Use this for initialization
 	void Start ()
 	{
-		((WeaponController)GetComponent<WeaponController>()).OnFiring += FiringEffect;
+		GetComponent<WeaponController>().OnFiring += FiringEffect;
 	}
 	
 	// Update is called once per frame

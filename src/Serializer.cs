@@ -36,8 +36,7 @@ public class Serializer<T> {
 		
 		using (FileStream fileStream = File.Open(path, FileMode.Open))
 		{
-			T go = (T)xmlSerializer.Deserialize(fileStream);
-			return go;
+			return (T)xmlSerializer.Deserialize(fileStream);
 		}
 	}
 }

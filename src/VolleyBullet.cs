@@ -58,6 +58,6 @@ public class VolleyBullet : MonoBehaviour
 	[RPC]
 	void OnHitRPC(Vector3 position)
 	{
-		Transform deb = (Transform)Instantiate(hitPointPrefab, position, Quaternion.LookRotation(-GetComponent<Bullet>().direction));
+		Instantiate(hitPointPrefab, position, Quaternion.LookRotation(-GetComponent<Bullet>().direction));
 	}
 }

@@ -12,7 +12,7 @@ public class VolleyGun : MonoBehaviour
 	// Use this for initialization
 	void Start ()
 	{
-		((WeaponController)GetComponent<WeaponController>()).OnFiring += FiringEffect;
+		GetComponent<WeaponController>().OnFiring += FiringEffect;
 	}
 	
 	// Update is called once per frame
@@ -29,6 +29,6 @@ public class VolleyGun : MonoBehaviour
 	
 	public void FiringEffect()
 	{
-		barrelSpeed = 360*1;
+		barrelSpeed = 360;
 	}
 }
