@@ -178,21 +178,21 @@ public class Bullet : MonoBehaviour
         {
             if(poolItem.isActive)
             {
-                Vector3 tmp = planeMesh.transform.localScale;
+                Vector3 scale = planeMesh.transform.localScale;
                 // The trail plane grows along x each step up to planeScaleMax; at 8 per second and
                 // a 1.0 cap it reaches full length in about 0.125 seconds.
-                tmp.x = Mathf.Clamp(
-                    tmp.x + Time.deltaTime * planeScaleMultiplier,
+                scale.x = Mathf.Clamp(
+                    scale.x + Time.deltaTime * planeScaleMultiplier,
                     0.0f,
                     planeScaleMax
                 );
-                planeMesh.transform.localScale = tmp;
+                planeMesh.transform.localScale = scale;
             }
             else
             {
-                Vector3 tmp = planeMesh.transform.localScale;
-                tmp.x = 0.0f;
-                planeMesh.transform.localScale = tmp;
+                Vector3 scale = planeMesh.transform.localScale;
+                scale.x = 0.0f;
+                planeMesh.transform.localScale = scale;
             }
         }
 
@@ -227,12 +227,12 @@ public class Bullet : MonoBehaviour
                    h.collider.gameObject.layer == LayerMask.NameToLayer("Bullet"))
                     continue;
 
-                float hitNormal = h.distance;
+                float hitDistance = h.distance;
                 // Check if our hit is in between of our own collisions
-                float hitDistance = Vector3.Distance(medium, origin);
-                float disMAX = Vector3.Distance(over, origin);
+                float minDistance = Vector3.Distance(medium, origin);
+                float maxDistance = Vector3.Distance(over, origin);
 
-                if (hitNormal >= hitDistance && hitNormal <= disMAX)
+                if (hitDistance >= minDistance && hitDistance <= maxDistance)
                 {
                     PlayerController player = h.collider.GetComponent<PlayerController>();
                     if (player)
@@ -309,7 +309,7 @@ public class Bullet : MonoBehaviour
                 // dividing by zero.
                 if(timeDelta > 0)
                 {
-                    hitTime = (Time.time - timeStamps[0])/(timeDelta);
+                    hitTime = (Time.time - timeStamps[0])/timeDelta;
                     transform.position = origin + direction * Mathf.Lerp(lastOrigoDistance, origoDistance, hitTime);
                     transform.rotation = Quaternion.LookRotation(direction);
 
@@ -536,7 +536,7 @@ public class Bullet : MonoBehaviour
             {
                 SetHitParameters(hitInfo);
                 // Sets the player on fire instead of dealing direct damage.
-                player.SetOnFire(damage, 6);
+                player.SetOnFire(damage, (int)WeaponType.FlameThrower);
 
                 if (poolItem.isMine)
                     destroy();

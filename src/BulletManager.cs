@@ -57,21 +57,21 @@ public class BulletManager : MonoBehaviour
             }
 
             // Do a network allocate and rotate towards the hit normal
-            ObjectPoolItem item2 = bulletHitPool.Allocate(pos);
+            ObjectPoolItem hitItem = bulletHitPool.Allocate(pos);
             // Resetting here means only volley sparks set the throttle; ordinary hits leave it
             // open.
             spawnLimiter = 0.0f;
-            if (item2 != null)
+            if (hitItem != null)
             {
-                item2.transform.rotation = Quaternion.LookRotation(n);
+                hitItem.transform.rotation = Quaternion.LookRotation(n);
 
                 // Pass hit parameters to our allocated bullet hit
-                BulletHitController bhc2 = item2.GetComponent<BulletHitController>();
-                if (bhc2 != null)
+                BulletHitController hitController = hitItem.GetComponent<BulletHitController>();
+                if (hitController != null)
                 {
-                    bhc2.bulletType = (WeaponType)t;
-                    bhc2.isRicochet = ricochet;
-                    bhc2.disableSounds = disableSounds;
+                    hitController.bulletType = (WeaponType)t;
+                    hitController.isRicochet = ricochet;
+                    hitController.disableSounds = disableSounds;
                 }
             }
         }

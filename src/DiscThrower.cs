@@ -33,13 +33,13 @@ public class DiscThrower : MonoBehaviour
 
     public void SpawnDisc()
     {
-        ObjectPoolItem tmp = WeaponManager.Instance.projectilePools[(int)weapon.weaponType].Allocate(spawnPoint.position);
-        if (null != tmp)
+        ObjectPoolItem item = WeaponManager.Instance.projectilePools[(int)weapon.weaponType].Allocate(spawnPoint.position);
+        if (null != item)
         {
-            tmp.transform.position = spawnPoint.position;
-            tmp.transform.rotation = Quaternion.Euler(90, 0, 0);
+            item.transform.position = spawnPoint.position;
+            item.transform.rotation = Quaternion.Euler(90, 0, 0);
             // Velocity is sent through the pool so every copy of this item receives it.
-            tmp.pool.SendMessageToPoolItem(tmp.index, "SetVelocity", spawnPoint.forward * weapon.bulletSpeed);
+            item.pool.SendMessageToPoolItem(item.index, "SetVelocity", spawnPoint.forward * weapon.bulletSpeed);
         }
     }
 

@@ -29,12 +29,12 @@ public class EbolaGun : MonoBehaviour
     public void Fire()
     {
         // Indexed by weapon type, so pool order has to match the WeaponType values.
-        ObjectPoolItem tmp = WeaponManager.Instance.projectilePools[(int)WeaponType.eBola].Allocate();
-        if (null != tmp)
+        ObjectPoolItem item = WeaponManager.Instance.projectilePools[(int)WeaponType.eBola].Allocate();
+        if (null != item)
         {
-            tmp.transform.position = spawnPoint.position;
-            tmp.GetComponent<eBola>().weaponSpawnPoint = spawnPoint;
-            tmp.GetComponent<eBola>().Launch();
+            item.transform.position = spawnPoint.position;
+            item.GetComponent<eBola>().weaponSpawnPoint = spawnPoint;
+            item.GetComponent<eBola>().Launch();
         }
     }
 }

@@ -626,7 +626,7 @@ public class GameNode : MonoBehaviour {
 			var cleanupObjects = FindObjectsOfType(typeof(CleanUpOnDisconnect));
 			
 			foreach(CleanUpOnDisconnect o in cleanupObjects) {
-				Destroy(((CleanUpOnDisconnect)o).gameObject);
+				Destroy(o.gameObject);
 			}
 		}
 		Destroy(gameObject);
@@ -658,7 +658,7 @@ public class GameNode : MonoBehaviour {
 			
 			foreach(CleanUpOnDisconnect o in cleanupObjects) {
 				if(!o.GetComponent<GameNode>()) {
-					Destroy(((CleanUpOnDisconnect)o).gameObject);
+					Destroy(o.gameObject);
 				}
 			}
 		}
@@ -689,7 +689,7 @@ public class GameNode : MonoBehaviour {
 			foreach(CleanUpOnDisconnect o in cleanupObjects) {
                 
 				if(!o.GetComponent<GameNode>() && !o.GetComponent<ObjectPoolItem>()) {
-					Destroy(((CleanUpOnDisconnect)o).gameObject);
+					Destroy(o.gameObject);
 				}
 			}
 		}
@@ -729,7 +729,7 @@ public class GameNode : MonoBehaviour {
 				
 				foreach(CleanUpOnDisconnect o in cleanupObjects) {
 					if(!o.GetComponent<GameNode>()) {
-						Destroy(((CleanUpOnDisconnect)o).gameObject);
+						Destroy(o.gameObject);
 					}
 				}
 			}
@@ -769,78 +769,78 @@ public class GameNode : MonoBehaviour {
 			int gameState = this.gameState;
 			float time = lastTimeAlive;
 			
-			float testTimeLimit = matchTimeLimit;
-			int testFragLimit = matchScoreLimit;
+			float timeLimit = matchTimeLimit;
+			int scoreLimit = matchScoreLimit;
 			
 			stream.Serialize(ref kills);
 			stream.Serialize(ref deaths);
 			stream.Serialize(ref nameLength);
 			
 			for(int i = 0; i < nameLength; i++) {
-				char temp = name[i];
-				stream.Serialize(ref temp);
+				char character = name[i];
+				stream.Serialize(ref character);
 			}
 
 			stream.Serialize(ref isServer);
 			
 			stream.Serialize(ref gameState);
 		
-			stream.Serialize(ref testTimeLimit);
-			stream.Serialize(ref testFragLimit);
+			stream.Serialize(ref timeLimit);
+			stream.Serialize(ref scoreLimit);
 			stream.Serialize(ref time);
 			
-			int temp2 = playerSkinIndex;
-			stream.Serialize(ref temp2);
+			int skinIndex = playerSkinIndex;
+			stream.Serialize(ref skinIndex);
 			
 			levelData.Serialize(stream, ref info);
 		} else {
-			int receivedScore = 0;
+			int receivedKills = 0;
 			int receivedDeaths = 0;
-			int n_length = 0;
+			int nameLength = 0;
 			bool receivedServerStatus = false;
-			int recievedGameState = 0;
+			int receivedGameState = 0;
 			
-			float tempTimeLimit = 0;
-			int tempFragLimit = 0;
+			float receivedTimeLimit = 0;
+			int receivedScoreLimit = 0;
 			
-			int tempMaterialIndex = 0;
+			int receivedSkinIndex = 0;
 			
 			float time = 0;
 
-			stream.Serialize(ref receivedScore);
+			stream.Serialize(ref receivedKills);
 			stream.Serialize(ref receivedDeaths);
-			stream.Serialize(ref n_length);
+			stream.Serialize(ref nameLength);
 			
-			var n = new char[n_length];
+			var nameCharacters = new char[nameLength];
 			
-			for(int i = 0; i < n_length; i++) {
-				char temp = '0';
-				stream.Serialize(ref temp);
-				n[i] = temp;
+			for(int i = 0; i < nameLength; i++) {
+				char character = '0';
+				stream.Serialize(ref character);
+				nameCharacters[i] = character;
 			}
 			
 			stream.Serialize(ref receivedServerStatus);
-			stream.Serialize(ref recievedGameState);
+			stream.Serialize(ref receivedGameState);
 			
 			
-			stream.Serialize(ref tempTimeLimit);
-			stream.Serialize(ref tempFragLimit);
+			stream.Serialize(ref receivedTimeLimit);
+			stream.Serialize(ref receivedScoreLimit);
 			
 			stream.Serialize(ref time);
 			
-			kills = receivedScore;
+			kills = receivedKills;
 			deaths = receivedDeaths;
-			playerName = new string(n);
+			playerName = new string(nameCharacters);
 			isServer = receivedServerStatus;
-			gameState = recievedGameState;
-			matchTimeLimit = tempTimeLimit;
-			matchScoreLimit = tempFragLimit;
+			gameState = receivedGameState;
+			matchTimeLimit = receivedTimeLimit;
+			matchScoreLimit = receivedScoreLimit;
 			
 			lastTimeAlive = time;
 			
-			stream.Serialize(ref tempMaterialIndex);
+			stream.Serialize(ref receivedSkinIndex);
 			
-			playerSkinIndex = tempMaterialIndex;
+			playerSkinIndex = receivedSkinIndex;
 			
 			levelData.Serialize(stream, ref info);			
 		}
@@ -1118,9 +1118,9 @@ public class GameNode : MonoBehaviour {
 	
 	private GameNode GetLeader()
 	{
-		var tempNodes = from GameNode in nodes
-			orderby GameNode.score descending
-				select GameNode;
+		var tempNodes = from node in nodes
+			orderby node.score descending
+				select node;
 		
 		nodes = tempNodes.ToArray();
 		

@@ -145,14 +145,14 @@ public class Grenade : MonoBehaviour
 	void DoExplosionEffect(Vector3 position, Vector3 normal)
 	{
 		// Offset 0.15 along the normal so the effect does not start inside the surface.
-		Transform deb = (Transform)Instantiate(explosionEffectPrefab, position + normal * 0.15f, Quaternion.LookRotation(-normal));
+		Transform effect = (Transform)Instantiate(explosionEffectPrefab, position + normal * 0.15f, Quaternion.LookRotation(-normal));
 		
 		if (explosionSound != null)
 		{
-			deb.audio.PlayOneShot(explosionSound);
+			effect.audio.PlayOneShot(explosionSound);
 		}
 		
-		Destroy(deb.gameObject, 10.0f);
+		Destroy(effect.gameObject, 10.0f);
 	}
 	
 	public void SetVelocity(Vector3 v)

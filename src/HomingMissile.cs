@@ -68,11 +68,11 @@ public class HomingMissile : MonoBehaviour
 		{
 			transform.position += transform.forward * speed * Time.deltaTime;
 			
-			Vector3 worldmouse = Input.mousePosition;
+			Vector3 mouseScreenPosition = Input.mousePosition;
 			
-			Vector3 missileMouse = Camera.main.WorldToScreenPoint(transform.position);
+			Vector3 missileScreenPosition = Camera.main.WorldToScreenPoint(transform.position);
 			
-			Vector3 direction = worldmouse - missileMouse;
+			Vector3 direction = mouseScreenPosition - missileScreenPosition;
 			
 			if (GameNode.LocalInstance.currentPlayer != null)
 			{
@@ -136,14 +136,14 @@ public class HomingMissile : MonoBehaviour
 		if (!poolItem.isActive)
 			return;
 		
-		Transform deb = (Transform)Instantiate(explosionEffectPrefab, position + normal * 0.15f, Quaternion.LookRotation(-normal));
+		Transform effect = (Transform)Instantiate(explosionEffectPrefab, position + normal * 0.15f, Quaternion.LookRotation(-normal));
 		
 		if (explosionSound != null)
 		{
-			deb.audio.PlayOneShot(explosionSound);
+			effect.audio.PlayOneShot(explosionSound);
 		}
 		
-		Destroy(deb.gameObject, 10.0f);
+		Destroy(effect.gameObject, 10.0f);
 	}
 	
 	void OnDrawGizmos()

@@ -38,11 +38,11 @@ public class NetworkSerializer : MonoBehaviour
 			stream.Serialize(ref rot);
 			stream.Serialize(ref vel);
 
-			Quaternion parredLeftUpperArm = handAnimator.leftUpperArm.localRotation;
-			Quaternion parredRightUpperArm = handAnimator.rightUpperArm.localRotation;
+			Quaternion leftUpperArmRotation = handAnimator.leftUpperArm.localRotation;
+			Quaternion rightUpperArmRotation = handAnimator.rightUpperArm.localRotation;
 
-			stream.Serialize(ref parredLeftUpperArm);
-			stream.Serialize(ref parredRightUpperArm);
+			stream.Serialize(ref leftUpperArmRotation);
+			stream.Serialize(ref rightUpperArmRotation);
 
 			float serializedHealth = playerController.health;
 			stream.Serialize(ref serializedHealth);
@@ -71,14 +71,14 @@ public class NetworkSerializer : MonoBehaviour
 		}
 		else
 		{
-			Vector3 recieveProjectilePosition = Vector3.zero;
-			Quaternion recieveProjectileRotation = Quaternion.identity;
-			Vector3 recieveVelocity = Vector3.zero;
-			stream.Serialize(ref recieveProjectilePosition);
-			stream.Serialize(ref recieveProjectileRotation);
-			stream.Serialize(ref recieveVelocity);
+			Vector3 receivedPosition = Vector3.zero;
+			Quaternion receivedRotation = Quaternion.identity;
+			Vector3 receivedVelocity = Vector3.zero;
+			stream.Serialize(ref receivedPosition);
+			stream.Serialize(ref receivedRotation);
+			stream.Serialize(ref receivedVelocity);
 
-			playerController.walkVelocity = recieveVelocity;
+			playerController.walkVelocity = receivedVelocity;
 			// Shift buffer contents, oldest data erased, 18 becomes 19, ... , 0 becomes 1
 			for (int i = m_BufferedState.Length - 1; i >= 1; i--)
 			{
@@ -87,8 +87,8 @@ public class NetworkSerializer : MonoBehaviour
 			// Save currect received state as 0 in the buffer, safe to overwrite after shifting
 			State state;
 			state.timestamp = info.timestamp;
-			state.pos = recieveProjectilePosition;
-			state.rot = recieveProjectileRotation;
+			state.pos = receivedPosition;
+			state.rot = receivedRotation;
 			m_BufferedState[0] = state;
 			// Increment state count but never exceed buffer size
 			m_TimestampCount = Mathf.Min(m_TimestampCount + 1, m_BufferedState.Length);
@@ -103,12 +103,12 @@ public class NetworkSerializer : MonoBehaviour
 				}
 			}
 
-			Quaternion parredLeftUpperArm = Quaternion.identity;
-			Quaternion parredRightUpperArm = Quaternion.identity;
-			stream.Serialize(ref parredLeftUpperArm);
-			stream.Serialize(ref parredRightUpperArm);
-			handAnimator.rightUpperArm.localRotation = parredRightUpperArm;
-			handAnimator.leftUpperArm.localRotation = parredLeftUpperArm;
+			Quaternion leftUpperArmRotation = Quaternion.identity;
+			Quaternion rightUpperArmRotation = Quaternion.identity;
+			stream.Serialize(ref leftUpperArmRotation);
+			stream.Serialize(ref rightUpperArmRotation);
+			handAnimator.rightUpperArm.localRotation = rightUpperArmRotation;
+			handAnimator.leftUpperArm.localRotation = leftUpperArmRotation;
 
 			float serializedHealth = 0;
 			stream.Serialize(ref serializedHealth);

@@ -19,17 +19,17 @@ public class PlutoniumSling : MonoBehaviour
 	// Use this for initialization
 	void Start ()
 	{
-		((WeaponController)GetComponent<WeaponController>()).OnFiring += FiringEffect;
+		GetComponent<WeaponController>().OnFiring += FiringEffect;
 	}
 	
 	// Update is called once per frame
 	void Update ()
 	{
-		Vector3 temp = slingBone.localPosition;
+		Vector3 position = slingBone.localPosition;
 		// Speed is scaled by deltaTime, so firing at 10 snaps in about a tenth of a second while
 		// reload at 0.95 eases slowly.
-		temp.z = Mathf.Lerp(temp.z, slingBoneTarget, slingBoneSpeed*Time.deltaTime);
-		slingBone.localPosition = temp;
+		position.z = Mathf.Lerp(position.z, slingBoneTarget, slingBoneSpeed*Time.deltaTime);
+		slingBone.localPosition = position;
 	}
 	
 	public void FiringEffect()
@@ -42,9 +42,9 @@ public class PlutoniumSling : MonoBehaviour
 		SetSlingState(true);
 	}
 	
-	public void SetSlingState(bool val)
+	public void SetSlingState(bool loaded)
 	{
-		if (val)
+		if (loaded)
 		{
 			// 0.17 is the loaded local Z and 0.45 the fired one.
 			slingBoneTarget = 0.17f;

@@ -36,7 +36,7 @@ public class WeaponController : MonoBehaviour
 	[Header("SPECIFIC")]
 	public float minSpread = 0.005f;
 	float currentSpread;
-	int currentBustCount = 0;
+	int currentBurstCount = 0;
 	bool isBursting = false;
 	float burstTimer = 0;
 	bool isReloading = false;
@@ -135,7 +135,7 @@ public class WeaponController : MonoBehaviour
 
 		}
 
-		currentBustCount = 0;
+		currentBurstCount = 0;
 	}
 
 	public void RefillAmmo()
@@ -160,7 +160,7 @@ public class WeaponController : MonoBehaviour
 		{
 			// A burst in progress may keep firing after the trigger is released; only starting a
 			// new burst needs a fresh press.
-			if (!isTriggerReleased && currentBustCount == 0)
+			if (!isTriggerReleased && currentBurstCount == 0)
 			{
 				return;
 			}
@@ -180,7 +180,7 @@ public class WeaponController : MonoBehaviour
 						if (!isBursting)
 						{
 							isBursting = true;
-							currentBustCount = BurstSize;
+							currentBurstCount = BurstSize;
 						}
 					}
 					// Cleared so Single and Burst modes need TriggerReleased before the next press
@@ -205,8 +205,8 @@ public class WeaponController : MonoBehaviour
 							SpawnBullet();
 							if (firingMode == FiringMode.Burst)
 							{
-								currentBustCount--;
-								if (currentBustCount == 0)
+								currentBurstCount--;
+								if (currentBurstCount == 0)
 									isBursting = false;
 							}
 							break;
@@ -217,7 +217,7 @@ public class WeaponController : MonoBehaviour
 							// All nine use one round.
 							for (int i = -4; i < 5; i++)
 							{
-								Vector3 shootDir = bulletSpawnPoint.TransformDirection((((float)i * maxSpread)), 0, 1);
+								Vector3 shootDir = bulletSpawnPoint.TransformDirection(i * maxSpread, 0, 1);
 								SpawnBullet(shootDir);
 
 							}
@@ -255,7 +255,7 @@ public class WeaponController : MonoBehaviour
 
 
 					isBursting = false;
-					currentBustCount = 0;
+					currentBurstCount = 0;
 					if (isTriggerReleased)
 					{
 						if (emptyMagazineSound)
@@ -299,7 +299,7 @@ public class WeaponController : MonoBehaviour
 		{
 			Debug.LogError("No bullet spawn point defined!");
 		}
-		Vector3 spreadDir = bulletSpawnPoint.forward + bulletSpawnPoint.right * ((currentSpread * Random.Range(-1f, 1f)));
+		Vector3 spreadDir = bulletSpawnPoint.forward + bulletSpawnPoint.right * (currentSpread * Random.Range(-1f, 1f));
 		spreadDir.Normalize();
 		SpawnBullet(spreadDir);
 	}
@@ -336,7 +336,7 @@ public class WeaponController : MonoBehaviour
 		if (isReloading)
 			return 1 - (reloadTimer / reloadTime);
 		else
-			return (float)ammo / (float)clipSize;
+			return (float)ammo / clipSize;
 	}
 
 	public void Reload()
