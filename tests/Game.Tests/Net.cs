@@ -59,7 +59,7 @@ public class Net {
 			Assert.True(Peer.Until(() => level.childCount == 144));
 			GameNode node = GameNode.LocalInstance;
 			Assert.Equal(2, GameObject.FindGameObjectsWithTag("GameNode").Length);
-			Assert.Equal("Other", GameNode.Server.playerName);
+			Assert.True(Peer.Until(() => GameNode.Server.playerName == "Other"));
 			Assert.NotEqual(node, GameNode.Server);
 			Assert.Contains(node.Messages, m => m.message == "Tester joined the game");
 			Assert.True(Peer.Until(() => server.Said("Tester joined the game")));
